@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 
-using Allador.Data.Common;
-using Allador.Data.Common.Entities;
-using Allador.Diagnostics;
+using Concevis.Data.Common;
+using Concevis.Data.Common.Entities;
+using Concevis.Diagnostics;
 
 using SOSTAT.Entities.Model;
 using SOSTAT.Services.Properties;

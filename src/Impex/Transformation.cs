@@ -7,8 +7,8 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 
-using Allador.Data.Common;
-using Allador.Windows.Controls.Db;
+using Concevis.Data.Common;
+using Concevis.Windows.Controls.Db;
 
 using SOSTAT.Services.Infrastructure;
 using SOSTAT.Services.Repository;

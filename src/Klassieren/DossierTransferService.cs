@@ -1,4 +1,4 @@
-using Allador.Data.Common;
+using Concevis.Data.Common;
 using SOSTAT.Services.Interfaces;
 using System.Data.Common;
 using System.Linq;
@@ -62,7 +62,7 @@ namespace SOSTAT.Services.Klassieren
 			}
 			catch (System.Exception ex)
 			{
-				Allador.Diagnostics.CTrace.TraceException(ex.StackTrace, ex.Message, "");
+				Concevis.Diagnostics.CTrace.TraceException(ex.StackTrace, ex.Message, "");
 			}
 
 			return bRetVal;

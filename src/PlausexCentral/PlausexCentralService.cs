@@ -1,6 +1,6 @@
-using Allador.Data.Common;
-using Allador.Diagnostics;
-using Allador.Windows.Forms.Db;
+using Concevis.Data.Common;
+using Concevis.Diagnostics;
+using Concevis.Windows.Forms.Db;
 using Ionic.Zip;
 using SOSTAT.Services.Interfaces;
 using SOSTAT.Services.Repository;

@@ -1,4 +1,4 @@
-using Allador.Data.Common;
+using Concevis.Data.Common;
 
 namespace SOSTAT.Services.Repository
 {

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using SOSTAT.Services.Infrastructure;
 using System.Xml.Linq;
 using System.IO;
-using Allador.Data.Common;
+using Concevis.Data.Common;
 using SOSTAT.Services.Infrastructure.Extensions;
 using SOSTAT.Services.Infrastructure.Helpers;
 using SOSTAT.Services.PlausexCentral;

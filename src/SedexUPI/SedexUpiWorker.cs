@@ -7,7 +7,7 @@ using SOSTAT.Services.PlausexCentral;
 using System.Threading.Tasks;
 using System.IO.Pipes;
 using System.Xml.Serialization;
-using Allador.Data.Common;
+using Concevis.Data.Common;
 using SOSTAT.Services.Infrastructure.Extensions;
 using SOSTAT.Services.Infrastructure.Helpers;
 using SOSTAT.Services.Repository;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using Allador.Data.Common;
-using Allador.Data.Common.Entities;
-using Allador.Diagnostics;
+using Concevis.Data.Common;
+using Concevis.Data.Common.Entities;
+using Concevis.Diagnostics;
 using SOSTAT.Entities;
 using SOSTAT.Entities.Model;
 using SOSTAT.Services.Properties;

@@ -1,5 +1,5 @@
-using Allador.Data.Common;
-using Allador.Windows.Forms;
+using Concevis.Data.Common;
+using Concevis.Windows.Forms;
 using SOSTAT.Entities.Model;
 using SOSTAT.Entities.StaticValues;
 using SOSTAT.Services.Core;

@@ -1,4 +1,4 @@
-using Allador.Data.Common;
+using Concevis.Data.Common;
 using SOSTAT.Entities.Model;
 using SOSTAT.Entities.StaticValues;
 using SOSTAT.Services.Core;
