@@ -1,5 +1,4 @@
 using Concevis.Data.Common;
-using Concevis.Windows.Security;
 using System;
 using System.Collections;
 using System.Linq;

@@ -141,7 +141,7 @@ namespace SOSTAT.Services.PlausexCentral
 						// month. On 29 February with year 2023 this gives 28 February 2023.
 						DateTime dtErhbasis = new DateTime(nJahr, now.Month, Math.Min(now.Day, DateTime.DaysInMonth(nJahr, now.Month)));
 
-						Board board = new Board()
+						SOSTAT.Entities.Model.Board board = new SOSTAT.Entities.Model.Board()
 						{
 							ExportId = sMesssageId,
 							Dateiname = string.Format(Properties.Resources.IDS_SEDEX_TEST_DATA_FILE_FMT, sMesssageId),

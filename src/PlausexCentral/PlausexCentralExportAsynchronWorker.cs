@@ -125,7 +125,7 @@ namespace SOSTAT.Services.PlausexCentral
 						// passed in. For 29 February in a non-leap year the result is the 28th.
 						DateTime dtErhbasis = new DateTime(m_nErhebungsjahr, now.Month, Math.Min(now.Day, DateTime.DaysInMonth(m_nErhebungsjahr, now.Month)));
 
-						Board board = new Board()
+						SOSTAT.Entities.Model.Board board = new SOSTAT.Entities.Model.Board()
 						{
 							ExportId = sMesssageId,
 							Dateiname = String.Format(Properties.Resources.IDS_SEDEX_TEST_DATA_FILE_FMT, sMesssageId),

@@ -160,7 +160,7 @@ namespace SOSTAT.Services.PlausexCentral
 
                         // The board entry is written before the response is processed, so it
                         // exists even when ProcessSoapResponse then reports a failure.
-                        boardRepository.InsertBoard(new Board()
+                        boardRepository.InsertBoard(new SOSTAT.Entities.Model.Board()
                         {
                             ExportId = sExportId,
                             Dateiname = String.Empty,

@@ -8,6 +8,7 @@ using System.Linq;
 
 namespace SOSTAT.Services.Repository
 {
+    using Infrastructure = SOSTAT.Entities.Model.Infrastructure;
     /// <summary>
     /// Collects client and SQL Server details that are stored once per distinct login environment.
     /// </summary>

@@ -6,6 +6,7 @@ using System.Linq;
 
 namespace SOSTAT.Services.Repository
 {
+    using Infrastructure = SOSTAT.Entities.Model.Infrastructure;
     /// <summary>
     /// provides special sql statements which can't be managed automatically
     /// </summary>

@@ -1,7 +1,6 @@
 using System.Web.Services.Description;
 using Concevis.Data.Common;
 using Concevis.Data.Common.Entities;
-using Concevis.Data.Common.Exceptions;
 using SOSTAT.CORE;
 using SOSTAT.Entities;
 using SOSTAT.Entities.Migrations;

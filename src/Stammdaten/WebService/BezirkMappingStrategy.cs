@@ -1,5 +1,4 @@
 using Concevis.Diagnostics;
-using Concevis.Office.Excel.Model;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Linq;
