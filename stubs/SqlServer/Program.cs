@@ -1,0 +1,33 @@
+// SQL Server stand-in: accepts TDS 7.4 clients on 127.0.0.1 and runs their requests on PostgreSQL
+using System.Net;
+using System.Net.Sockets;
+using Npgsql;
+
+namespace SqlServer
+{
+	static class Program
+	{
+		static void Main(string[] args)
+		{
+			int port = int.Parse(args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("SQLSTANDIN_PORT") ?? "14330");
+			var csb = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("SQLSTANDIN_PG") ?? "Host=127.0.0.1;Port=5432;Username=sostat;Password=sostat;Database=sostat")
+			{
+				SearchPath = "dbo, pg_catalog, public",
+			};
+			using (var setup = new StreamReader(typeof(Program).Assembly.GetManifestResourceStream("setup.sql")))
+			using (var pg = new NpgsqlConnection(csb.ConnectionString))
+			{
+				pg.Open();
+				new NpgsqlCommand(setup.ReadToEnd(), pg).ExecuteNonQuery();
+			}
+			var listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
+			Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{port}");
+			while (true)
+			{
+				var client = listener.AcceptTcpClient();
+				new Thread(() => new Session(client, csb.ConnectionString).Run()) { IsBackground = true }.Start();
+			}
+		}
+	}
+}
