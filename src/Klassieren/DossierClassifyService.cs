@@ -5,7 +5,6 @@ using SOSTAT.Services.Repository;
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using SOSTAT.Entities.Common;
 using SOSTAT.Services.Properties;
 
 namespace SOSTAT.Services.Klassieren

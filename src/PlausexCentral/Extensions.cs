@@ -7,7 +7,6 @@ using System.Text;
 using System.Xml;
 using SOSTAT.Entities.Model;
 using System.IO;
-using SOSTAT.Entities.Mapping;
 using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.Schema;

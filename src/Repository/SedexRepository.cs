@@ -1,7 +1,6 @@
 using Concevis.Data.Common;
 using Concevis.Diagnostics;
 using SOSTAT.AESCodec;
-using SOSTAT.Entities.Extensions;
 using SOSTAT.Entities.Model.Sedex;
 using SOSTAT.Services.Extensions;
 using SOSTAT.Services.Interfaces;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SOSTAT.Entities.Extensions;
 using SOSTAT.Services.Extensions;
 
 namespace SOSTAT.Services.Repository

@@ -3,7 +3,6 @@ using Concevis.Data.Common;
 using Concevis.Data.Common.Entities;
 using SOSTAT.CORE;
 using SOSTAT.Entities;
-using SOSTAT.Entities.Migrations;
 using SOSTAT.Entities.Model;
 using SOSTAT.Entities.SektionMutation;
 using SOSTAT.Services.Extensions;

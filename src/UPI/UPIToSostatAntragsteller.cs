@@ -1,7 +1,6 @@
 using Concevis.Data.Common;
 using Concevis.Windows.Forms;
 using SOSTAT.Entities.Model;
-using SOSTAT.Entities.StaticValues;
 using SOSTAT.Services.Core;
 using System;
 using System.Windows.Forms;

@@ -1,6 +1,5 @@
 using Concevis.Data.Common;
 using SOSTAT.Entities.Model;
-using SOSTAT.Entities.StaticValues;
 using SOSTAT.Services.Core;
 using System;
 using System.Windows.Forms;

@@ -6,7 +6,6 @@ using SOSTAT.CORE;
 using UPIQuery.Entities;
 using Concevis.Data.Common;
 using Concevis.Data.Common.Entities;
-using SOSTAT.Entities.Model.GKG;
 using SOSTAT.Services.Interfaces;
 using SOSTAT.Services.UPI;
 

@@ -2,7 +2,6 @@ using Concevis.Data.Common;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Concevis.Windows.Forms.Db;
-using SOSTAT.Entities.DisplayEntities;
 using SOSTAT.Entities.Model;
 using SOSTAT.Services.Stammdaten.WebService.Strategies;
 using System;
