@@ -7,6 +7,23 @@ namespace SqlServer
 {
 	static class Program
 	{
+		static readonly HashSet<string> s_setUp = new HashSet<string>();
+
+		// applies the stand-in's own setup SQL once per database
+		public static void Setup(NpgsqlConnection pg)
+		{
+			lock (s_setUp)
+			{
+				if (s_setUp.Add(pg.Database))
+				{
+					using (var setup = new StreamReader(typeof(Program).Assembly.GetManifestResourceStream("setup.sql")))
+					{
+						new NpgsqlCommand(setup.ReadToEnd(), pg).ExecuteNonQuery();
+					}
+				}
+			}
+		}
+
 		static void Main(string[] args)
 		{
 			int port = int.Parse(args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("SQLSTANDIN_PORT") ?? "14330");
@@ -14,11 +31,10 @@ namespace SqlServer
 			{
 				SearchPath = "dbo, pg_catalog, public",
 			};
-			using (var setup = new StreamReader(typeof(Program).Assembly.GetManifestResourceStream("setup.sql")))
 			using (var pg = new NpgsqlConnection(csb.ConnectionString))
 			{
 				pg.Open();
-				new NpgsqlCommand(setup.ReadToEnd(), pg).ExecuteNonQuery();
+				Setup(pg);
 			}
 			var listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();

@@ -45,7 +45,7 @@ namespace SqlServer
 						switch (type)
 						{
 							case 18: PreLogin(); break;
-							case 16: Login(); break;
+							case 16: Login(data); break;
 							case 1: Batch(Encoding.Unicode.GetString(data, BitConverter.ToInt32(data, 0), data.Length - BitConverter.ToInt32(data, 0))); break;
 							case 3: Rpc(new TdsReader(data, BitConverter.ToInt32(data, 0))); break;
 							case 14: Transaction(new TdsReader(data, BitConverter.ToInt32(data, 0))); break;
@@ -157,12 +157,20 @@ namespace SqlServer
 			}
 		}
 
-		void Login()
+		void Login(byte[] login7)
 		{
-			pg = new NpgsqlConnection(pgConnectionString);
+			// the login's database (Initial Catalog) names the PostgreSQL database
+			string database = Encoding.Unicode.GetString(login7, BitConverter.ToUInt16(login7, 68), 2 * BitConverter.ToUInt16(login7, 70));
+			var csb = new NpgsqlConnectionStringBuilder(pgConnectionString);
+			if (database.Length > 0)
+			{
+				csb.Database = database;
+			}
+			pg = new NpgsqlConnection(csb.ConnectionString);
 			try
 			{
 				pg.Open();
+				Program.Setup(pg);
 			}
 			catch (Exception e)
 			{
