@@ -11,7 +11,6 @@ using SOSTAT.Services.Infrastructure;
 using SOSTAT.Services.Interfaces;
 using SOSTAT.Services.Properties;
 using SOSTAT.Services.Repository;
-using SOSTAT.Services.Security;
 using Shared.RSACrypto;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Services.Description;
-using SOSTAT.CORE.XML.Cockpit;
 using SOSTAT.Entities.Model;
 using SOSTAT.Services.Repository;
 

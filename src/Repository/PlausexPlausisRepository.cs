@@ -1,7 +1,6 @@
 using Concevis.Data.Common;
 using Concevis.Diagnostics;
 using SOSTAT.Services.Properties;
-using SOSTAT.Services.Exceptions;
 using SOSTAT.Services.Interfaces;
 using SOSTAT.Services.PlausexCentral;
 using System;

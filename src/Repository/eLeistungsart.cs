@@ -1,16 +1,12 @@
 using System.Web.Services.Description;
 using Concevis.Data.Common;
 using Concevis.Data.Common.Entities;
-using SOSTAT.CORE;
 using SOSTAT.Entities;
 using SOSTAT.Entities.Model;
 using SOSTAT.Entities.SektionMutation;
 using SOSTAT.Services.Extensions;
 using SOSTAT.Services.Interfaces;
-using SOSTAT.Services.JuraSection;
 using SOSTAT.Services.PlausexCentral;
-using UPIQuery.Model;
-using UPIQuery.Xml;
 
 namespace SOSTAT.Services.Repository
 {

@@ -7,7 +7,6 @@ using SOSTAT.Services.Infrastructure;
 using System.Xml.Linq;
 using System.IO;
 using Concevis.Data.Common;
-using SOSTAT.Services.Infrastructure.Extensions;
 using SOSTAT.Services.Infrastructure.Helpers;
 using SOSTAT.Services.PlausexCentral;
 using SOSTAT.Services.Repository;

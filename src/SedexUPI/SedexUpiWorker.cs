@@ -1,17 +1,14 @@
 using System;
 using System.ComponentModel;
 using System.Data.SqlClient;
-using SOSTAT.Services.Infrastructure.DataProviders;
 using SOSTAT.Services.Infrastructure;
 using SOSTAT.Services.PlausexCentral;
 using System.Threading.Tasks;
 using System.IO.Pipes;
 using System.Xml.Serialization;
 using Concevis.Data.Common;
-using SOSTAT.Services.Infrastructure.Extensions;
 using SOSTAT.Services.Infrastructure.Helpers;
 using SOSTAT.Services.Repository;
-using SOSTAT.Services.Repository.Extensions;
 using SOSTAT.Services.Properties;
 using System.Collections.Generic;
 using SOSTAT.Services.Interfaces;

@@ -1,13 +1,6 @@
 using Concevis.Data.Common;
 using Concevis.Data.Common.Entities;
 using Ionic.Zip;
-using SOSTAT.CORE.Dossier.AnnualData.Csv;
-using SOSTAT.CORE.Dossier.Jura.Cockpit;
-using SOSTAT.CORE.Dossier.Jura.GZD;
-#if DEBUG 
-#else
-using SOSTAT.Diagnostics;
-#endif
 using SOSTAT.Entities;
 using SOSTAT.Entities.Model;
 using SOSTAT.Services.Interfaces;

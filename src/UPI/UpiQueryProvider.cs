@@ -2,7 +2,6 @@ using System.Data.Common;
 using System.Xml.Serialization;
 using UPIQuery;
 using UPIQuery.Model;
-using SOSTAT.CORE;
 using UPIQuery.Entities;
 using Concevis.Data.Common;
 using Concevis.Data.Common.Entities;

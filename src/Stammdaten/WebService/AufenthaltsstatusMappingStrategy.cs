@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SOSTAT.Services.Stammdaten.Fields;
 using Newtonsoft.Json.Linq;
 
 namespace SOSTAT.Services.Stammdaten.WebService

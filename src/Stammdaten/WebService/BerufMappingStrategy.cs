@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SOSTAT.Services.Stammdaten.Fields;
 
 namespace SOSTAT.Services.Stammdaten.WebService
 {

@@ -1,4 +1,3 @@
-using Rennolix.Concept.SOSTAT.JWebService.Model;
 using System.Collections.Generic;
 using System.Linq;
 
