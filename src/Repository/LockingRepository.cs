@@ -1,5 +1,6 @@
 using System;
 using System.Data.Common;
+using System.Data.SqlClient;
 using System.Text;
 using Concevis.Data.Common;
 using SOSTAT.Entities.Locking;
@@ -96,14 +97,16 @@ namespace SOSTAT.Services.Repository
 		}
 
 		/// <summary>
-		/// Empty on purpose in this implementation: it never releases any lock.
+		/// Removes the user's locks in the table.
 		/// </summary>
 		public void UnlockTable(string sUsername, string sTable)
 		{
+			Delete("DELETE FROM record_locking WHERE username = @username AND tablename = @tablename", sUsername, sTable);
 		}
 
 		public void UnlockAll(string sUsername)
 		{
+			Delete("DELETE FROM record_locking WHERE username = @username", sUsername, null);
 		}
 
 		#endregion public methods and constructor
@@ -138,6 +141,19 @@ namespace SOSTAT.Services.Repository
 			whereClause = whereClause.Substring(0, whereClause.Length - 5);
 
 			return whereClause;
+		}
+
+		void Delete(string sql, string sUsername, string sTable)
+		{
+			using (var command = (SqlCommand)m_dbObjectFactory.CreateCommand(sql))
+			{
+				command.Parameters.AddWithValue("@username", sUsername);
+				if (sTable != null)
+					command.Parameters.AddWithValue("@tablename", sTable);
+				command.Connection.Open();
+				command.ExecuteNonQuery();
+				command.Connection.Close();
+			}
 		}
 
 		void ParamsCheck(params int[] iIds)
