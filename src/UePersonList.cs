@@ -95,12 +95,11 @@ namespace SOSTAT.Services
             }
 
             // Select is lazy, so the trailing ToList is what runs this per-person setup; dropping
-            // it leaves every person uninitialised. shLeistungsartId must be non-null here, or
-            // .Value throws.
+            // it leaves every person uninitialised.
             m_uePersonenEx.Select((UePersonEx ue) =>
             {
                 ue.IsJuraVersion = m_bIsJuraVersion;
-                ue.ShLeistungsartId = shLeistungsartId.Value;
+                ue.ShLeistungsartId = shLeistungsartId;
                 ue.InitDependentEntities();
                 ue.LoadDependentEntities();
 
@@ -153,7 +152,7 @@ namespace SOSTAT.Services
                 uePerson.SetUePersonId(nId);
                 nId++;
 
-                uePerson.ShLeistungsartId = shLeistungsartId.Value;
+                uePerson.ShLeistungsartId = shLeistungsartId;
 
                 // A failed save does not stop the loop; later persons are still saved and only the
                 // last result is returned.

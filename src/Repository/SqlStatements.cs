@@ -465,16 +465,17 @@ namespace SOSTAT.Services.Repository
             // Without a survey year there is no date filter, and the CASE below sees "1 = 1", so
             // no row is marked.
             sSearch = CDbHelper.ToSqlString(dbObjectFactory, $"%{sSearch}%");
+            // Mended: the alias "Ort/Gemeinde/Kanton" is bracketed, unbracketed it is no valid column name.
             // When a year is given, entries outside their validity dates are filtered out by this
             // condition.
             string sDatWhere = nErhebungsJahr.HasValue ? $" AND {nErhebungsJahr.Value} BETWEEN year(dat_von) AND ISNULL(year(dat_bis), {nErhebungsJahr.Value}) " : "";
             return $@"SELECT 
 									plz AS {Properties.Resources.IDS_COLUMN_PLZ}, 
-									CASE WHEN {(nErhebungsJahr.HasValue ? $" {nErhebungsJahr.Value} BETWEEN year(dat_von) AND ISNULL(year(dat_bis), {nErhebungsJahr.Value}) " : " 1 = 1 ")} THEN '' ELSE '>> ' END + name_politname_kant as {Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON},
+									CASE WHEN {(nErhebungsJahr.HasValue ? $" {nErhebungsJahr.Value} BETWEEN year(dat_von) AND ISNULL(year(dat_bis), {nErhebungsJahr.Value}) " : " 1 = 1 ")} THEN '' ELSE '>> ' END + name_politname_kant as [{Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}],
 									plz_id
 								  FROM v_plz_neu 
 								  WHERE (name_politname_kant like {sSearch} OR plz like {sSearch}) {sDatWhere}
-			                      ORDER BY {Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}";
+			                      ORDER BY [{Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}]";
         }
 
         /// <summary>
@@ -488,22 +489,23 @@ namespace SOSTAT.Services.Repository
 
             var dbSpracheId = dbValueSpracheId;
 
+            // Mended: the alias "Ort/Gemeinde/Kanton" is bracketed, unbracketed it is no valid column name.
             // The first branch is the postcode search. The UNION adds the localized rows for
             // antwort_id -1 with plz and plz_id both -1, so they can be told apart from real
             // postcodes.
             return $@"SELECT 
 									plz AS {Properties.Resources.IDS_COLUMN_PLZ}, 
-									CASE WHEN {(nErhebungsJahr.HasValue ? $" {nErhebungsJahr.Value} BETWEEN year(dat_von) AND ISNULL(year(dat_bis), {nErhebungsJahr.Value}) " : " 1 = 1 ")} THEN '' ELSE '>> ' END + name_politname_kant as {Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON},
+									CASE WHEN {(nErhebungsJahr.HasValue ? $" {nErhebungsJahr.Value} BETWEEN year(dat_von) AND ISNULL(year(dat_bis), {nErhebungsJahr.Value}) " : " 1 = 1 ")} THEN '' ELSE '>> ' END + name_politname_kant as [{Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}],
 									plz_id
 								   FROM v_plz_neu 
 								   WHERE (name_politname_kant like {sSearch} OR plz like {sSearch}) {sDatWhere}
 			                       UNION 
-								   SELECT -1 AS {Properties.Resources.IDS_COLUMN_PLZ}, bezeichnung AS {Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}, -1 AS plz_id
+								   SELECT -1 AS {Properties.Resources.IDS_COLUMN_PLZ}, bezeichnung AS [{Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}], -1 AS plz_id
 								   FROM v_antwort_bez 
 								   WHERE (bezeichnung like {sSearch} OR antwort_id like {sSearch}) 
 									AND v_antwort_bez.sprache_id = {dbSpracheId.GetSqlString(dbObjectFactory.Database)} 
 									AND v_antwort_bez.antwort_id = -1 
-								  ORDER BY {Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}";
+								  ORDER BY [{Properties.Resources.IDS_COLUMN_ORTGEMEINDEKANTON}]";
         }
 
 

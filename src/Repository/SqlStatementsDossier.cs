@@ -195,7 +195,7 @@ namespace SOSTAT.Services.Repository
             return string.Format(
                 "SELECT s.sh_dossier_id, s.version, dossiernummer, beendigungsgrund_id, dat_abgeschlossen " +
                 "FROM sh_dossier s INNER JOIN vw_AlbvAbschlussKriterium aak ON aak.sh_dossier_id = s.sh_dossier_id and aak.version = s.version " +
-                "WHERE (aak.b_bezug_stichtag = 2) AND (s.dat_abgeschlossen IS NULL) AND " +
+                "WHERE s.sh_dossier_id = {0} AND s.version = {1} AND (aak.b_bezug_stichtag = 2) AND (s.dat_abgeschlossen IS NULL) AND " +
                 "(datediff(dy, aak.dat_letzte_zahlung, getdate()) > 184) AND (year(aak.dat_letzte_zahlung + 184) <= s.jahr) " +
                 "AND s.sh_dossier_id NOT IN " +
                 "(SELECT s.sh_dossier_id FROM sh_dossier s INNER JOIN vw_AlbvAbschlussKriterium aak ON aak.sh_dossier_id = s.sh_dossier_id and aak.version = s.version " +
