@@ -1288,7 +1288,7 @@ namespace SOSTAT.Services.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Aktualisiere Daten {1} von {2}, {0}%.
+        ///   Looks up a localized string similar to Aktualisiere Daten {0} von {1}.
         /// </summary>
         internal static string IDS_UPDATE_MESSAGE_FMT {
             get {

@@ -19,7 +19,8 @@ namespace SOSTAT.Services.Stammdaten
 								UPDATE stammdatenupdate SET 
 									update_in_progress = 1, 
 									update_begin = GETDATE(), 
-									mut_usr = {0}", nUser);
+									mut_usr = {0}
+								WHERE update_in_progress = 0", nUser);
 		}
 
 		/// <summary>

@@ -13,6 +13,7 @@ namespace Hosts
 		private static readonly Func<HttpListenerContext, bool>[] s_services =
 		{
 			UpdateService.Handle,
+			MasterDataService.Handle,
 		};
 
 		/// <summary>

@@ -135,6 +135,27 @@ namespace SqlServer
 			}
 		}
 
+		// UPDATE .. SET col = <integer>: the literal goes as an untyped string, so that it converts to the column's type as in T-SQL (e.g. to a bit column)
+		static void SetLiterals(List<Tok> t)
+		{
+			int depth = 0, setDepth = -1;
+			bool update = false;
+			for (int i = 0; i < t.Count; i++)
+			{
+				var u = t[i].Up;
+				if (t[i].Kind == K.Sym && t[i].Text == "(") depth++;
+				if (t[i].Kind == K.Sym && t[i].Text == ")") depth--;
+				if (u == "UPDATE") update = true;
+				else if (u == "SET" && update) { setDepth = depth; update = false; }
+				else if (u != null && depth == setDepth && (u == "WHERE" || u == "FROM" || StatementWords.Contains(u))) setDepth = -1;
+				int n = Next(t, i), a = Next(t, n);
+				if (depth == setDepth && Is(t, i, "=") && n < t.Count && t[n].Kind == K.Num && Regex.IsMatch(t[n].Text, "^[0-9]+$") && (a >= t.Count || Is(t, a, ",") || Is(t, a, ";") || t[a].Kind == K.Ident))
+				{
+					t[n] = new Tok(K.Str, "'" + t[n].Text + "'");
+				}
+			}
+		}
+
 		// a batch with IF or DECLARE runs as a PL/pgSQL block
 		static bool NeedsBlock(List<Tok> t)
 		{
@@ -153,6 +174,7 @@ namespace SqlServer
 		{
 			var t = Tokenize(sql);
 			Converts(t);
+			SetLiterals(t);
 			bool block = NeedsBlock(t);
 			var o = new List<Tok>();
 			var tops = new Stack<(int depth, string n, int select, bool wrap)>();

@@ -57,6 +57,11 @@ exception when duplicate_function or duplicate_object then null; end $$;
 do $$ begin
 	create operator dbo.+ (leftarg = timestamp, rightarg = int, function = dbo.tsql_datetime_add_days);
 exception when duplicate_function or duplicate_object then null; end $$;
+-- a bit column compared with 0 or 1
+create or replace function dbo.tsql_bit_eq(boolean, int) returns boolean language sql immutable as $$ select $1 = ($2 <> 0) $$;
+do $$ begin
+	create operator dbo.= (leftarg = boolean, rightarg = int, function = dbo.tsql_bit_eq);
+exception when duplicate_function or duplicate_object then null; end $$;
 -- COUNT is int in SQL Server: the stand-in's sessions put dbo before pg_catalog
 create or replace function dbo.tsql_count_final(bigint) returns int language sql immutable strict as $$ select $1::int $$;
 do $$ begin

@@ -328,7 +328,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
         {
             // All scripts go into a fixed SOSTAT subfolder of the user's temp path. It is created
             // if missing.
-            DirectoryInfo outputDir = Directory.CreateDirectory($"{Path.GetTempPath()}\\SOSTAT");
+            DirectoryInfo outputDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SOSTAT"));
             foreach (var entry in obsoleteEntries)
             {
                 if (m_BackgroundWorker.CancellationPending)
@@ -391,7 +391,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
         private static string GetTemporaryFilePath(DirectoryInfo outputDir, string sFileName)
         {
             string sBaseDir = Path.GetFullPath(outputDir.FullName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string sFilePath = Path.GetFullPath($"{outputDir.FullName}\\{sFileName}");
+            string sFilePath = Path.GetFullPath(Path.Combine(outputDir.FullName, sFileName));
             // Compares against the directory with exactly one trailing separator. Without it, a
             // name resolving into a sibling folder that shares the prefix, such as "SOSTAT2",
             // would pass the check.
