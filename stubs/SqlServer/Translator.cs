@@ -135,7 +135,7 @@ namespace SqlServer
 			}
 		}
 
-		// UPDATE .. SET col = <integer>: the literal goes as an untyped string, so that it converts to the column's type as in T-SQL (e.g. to a bit column)
+		// UPDATE .. SET col = <integer> .. WHERE col = <integer>: the literal goes as an untyped string, so that it converts to the column's type as in T-SQL (e.g. to a bit or a varchar column)
 		static void SetLiterals(List<Tok> t)
 		{
 			int depth = 0, setDepth = -1;
@@ -147,7 +147,7 @@ namespace SqlServer
 				if (t[i].Kind == K.Sym && t[i].Text == ")") depth--;
 				if (u == "UPDATE") update = true;
 				else if (u == "SET" && update) { setDepth = depth; update = false; }
-				else if (u != null && depth == setDepth && (u == "WHERE" || u == "FROM" || StatementWords.Contains(u))) setDepth = -1;
+				else if (u != null && depth == setDepth && (u == "FROM" || StatementWords.Contains(u))) setDepth = -1;
 				int n = Next(t, i), a = Next(t, n);
 				if (depth == setDepth && Is(t, i, "=") && n < t.Count && t[n].Kind == K.Num && Regex.IsMatch(t[n].Text, "^[0-9]+$") && (a >= t.Count || Is(t, a, ",") || Is(t, a, ";") || t[a].Kind == K.Ident))
 				{
