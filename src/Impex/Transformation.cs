@@ -582,12 +582,10 @@ namespace SOSTAT.Services.Impex
                 rsSrcTable = new DataSet("dsl");
                 adoSelect.Fill(rsSrcTable);
 
-                // Batch count = floor(rows / step) + 1. For 12000 rows and step 5000 this is
-                // floor(2.4) + 1 = 3 batches, covering rows 0-4999, 5000-9999 and 10000-11999. For
-                // exactly 10000 rows it is also 3, and the third batch starts at 10000 and copies
-                // nothing. Zero rows still give one empty batch.
-                this.m_Transformation.nAnzSchritte = Convert.ToInt32(Math.Floor(rsSrcTable.Tables[0].Rows.Count
-                                                                     / Convert.ToDouble(this.m_Transformation.nSchrittWeite)) + 1);
+                // Batch count = ceiling(rows / step). For 12000 rows and step 5000 this is 3 batches,
+                // covering rows 0-4999, 5000-9999 and 10000-11999; exactly 10000 rows give 2, zero rows none.
+                this.m_Transformation.nAnzSchritte = Convert.ToInt32(Math.Ceiling(rsSrcTable.Tables[0].Rows.Count
+                                                                     / Convert.ToDouble(this.m_Transformation.nSchrittWeite)));
                 // The date and key statistics are prepared only for the dossier file. That file is
                 // the only one whose export produces the extension header.
                 if (this.XMLFile.IndexOf("sh_dossier.xml") >= 0)
@@ -680,7 +678,7 @@ namespace SOSTAT.Services.Impex
             {
                 int i = nStartPos;
                 // A start equal to the row count still passes this check. It returns the empty
-                // destination table, not null; this is the case of the surplus last batch.
+                // destination table, not null.
                 if (nStartPos <= rsSrcTable.Tables[0].Rows.Count)
                 {
                     while(rsSrcTable.Tables[0].Rows.Count != 0
