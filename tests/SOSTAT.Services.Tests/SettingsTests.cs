@@ -27,6 +27,8 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal(2, SOSTATRegistryService.ReadLanguage());
 			Assert.Equal("export.key", SOSTATRegistryService.ReadExpPubKey());
 			Assert.Equal("1", SOSTATRegistryService.ReadJuraVersion());
+			// other tests run as a standard installation
+			SOSTATRegistryService.SetValue(General, "Jura", string.Empty);
 		}
 
 		[Fact]
