@@ -116,7 +116,12 @@ namespace Concevis.Data.Common
 		private static bool Scalar<T>(DbCommand cmd, ref T value)
 		{
 			object o = cmd.ExecuteScalar();
-			if (o != null && !(o is DBNull))
+			// no row: false (callers tell "not found" from a read by it), the value stays
+			if (o == null)
+			{
+				return false;
+			}
+			if (!(o is DBNull))
 			{
 				Type t = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
 				value = (T)(t == typeof(Guid) ? Guid.Parse(o.ToString()) : t.IsInstanceOfType(o) ? o : Convert.ChangeType(o, t, CultureInfo.InvariantCulture));
