@@ -133,7 +133,7 @@ namespace SOSTAT.Services.PlausexCentral
 							ExportDateTime = now,
 							PlausiVersion = DateTime.Now.Year.ToString(),
 							BoardArtId = (int)BoardArt.Export,
-							BoardStatusId = (int)BoardStatus.Created,
+							BoardStatusId = (int)BoardStatus.Uebermittelt,
 						};
 						((IBoardRepository)boardRepository).InsertBoard(board);
 

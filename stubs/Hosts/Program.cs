@@ -14,6 +14,7 @@ namespace Hosts
 		{
 			UpdateService.Handle,
 			MasterDataService.Handle,
+			PlausexService.Handle,
 		};
 
 		/// <summary>
