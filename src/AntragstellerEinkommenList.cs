@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
 using Concevis.Data.Common;
-using Concevis.Data.Common.Entities;
 using SOSTAT.Entities.Model;
 using SOSTAT.Services.Repository;
 
@@ -12,26 +9,17 @@ namespace SOSTAT.Services
 	/// <summary>
 	/// The applicant's incomes of one dossier version: one entry per income type (einkommensart_id; COD_EINKOMMENSART.HAUPTEINKOMMEN is the main income, the codes above it additional incomes), in the order of the id table.
 	/// </summary>
-	public class AntragstellerEinkommenList
+	public class AntragstellerEinkommenList : DossierIdList<AntragstellerEinkommen>
 	{
-		private static int[] m_ids = new int[] { 1, 2, 3, 4, 5 };
-
-		private AntragstellerEinkommen[] m_entries = new AntragstellerEinkommen[m_ids.Length];
-
-		private Dictionary<int, CDbRow> m_dbRow = new Dictionary<int, CDbRow>();
-
-		/// <summary>
-		/// The entries' rows keyed by income type (einkommensart_id; COD_EINKOMMENSART.HAUPTEINKOMMEN is the main income, the codes above it additional incomes); each is the same object as the entry's DbRow.
-		/// </summary>
-		public Dictionary<int, CDbRow> DbRow
+		public AntragstellerEinkommenList()
+			: base(new int[] { 1, 2, 3, 4, 5 }, AntragstellerEinkommenRepository.GetSQLStatementAllAntragstellerEinkommen,
+				(e, id) => e.EinkommensartId = id, (e, id) => e.ShDossierId = id, (e, v) => e.Version = v, e => e.InsDat = null)
 		{
-			get { return m_dbRow; }
-			set { m_dbRow = value; }
 		}
 
 		public AntragstellerEinkommen[] AntragstellerEinkommen
 		{
-			get { return m_entries; }
+			get { return (AntragstellerEinkommen[])m_entries; }
 		}
 
 		/// <summary>
@@ -40,64 +28,7 @@ namespace SOSTAT.Services
 		/// </summary>
 		internal bool Init(CDbObjectFactory dbObjectFactory, EventHandler einkommenBetragChanged, int? shDossierId, int? version)
 		{
-			m_dbRow.Clear();
-			for (int i = 0; i < m_ids.Length; i++)
-			{
-				m_entries[i] = new AntragstellerEinkommen();
-				m_entries[i].EinkommensartId = m_ids[i];
-				m_entries[i].ShDossierId = shDossierId.GetValueOrDefault();
-				m_entries[i].Version = version.GetValueOrDefault();
-				m_entries[i].DbRow.DbObjectFactory = dbObjectFactory;
-				m_dbRow.Add(m_ids[i], m_entries[i].DbRow);
-			}
-			return true;
-		}
-
-		internal void SetNew()
-		{
-			foreach (AntragstellerEinkommen entry in m_entries)
-			{
-				entry.InsDat = null;
-			}
-		}
-
-		/// <summary>
-		/// Copies the stored rows into the entries with the same id; entries without a row stay new.
-		/// </summary>
-		internal void Load(CDbObjectFactory dbObjectFactory, int shDossierId, int version)
-		{
-			m_entries = EntityHelper.CopyValues(m_entries,
-				dbObjectFactory.ReadTypedEntityList<AntragstellerEinkommen>(AntragstellerEinkommenRepository.GetSQLStatementAllAntragstellerEinkommen(shDossierId, version, m_ids)));
-		}
-
-		internal void Insert(int shDossierId, int version)
-		{
-			foreach (AntragstellerEinkommen entry in m_entries)
-			{
-				entry.ShDossierId = shDossierId;
-				entry.Version = version;
-			}
-		}
-
-		/// <summary>
-		/// Saves every entry (insert or update); false if any save failed.
-		/// </summary>
-		internal bool Save(CDbObjectFactory dbObjectFactory, DbTransaction dbTransaction)
-		{
-			bool b_OK = true;
-			foreach (AntragstellerEinkommen entry in m_entries)
-			{
-				b_OK &= entry.Save(dbObjectFactory, dbTransaction, false);
-			}
-			return b_OK;
-		}
-
-		internal void ChangeVersion(int nVersion)
-		{
-			foreach (AntragstellerEinkommen entry in m_entries)
-			{
-				entry.Version = nVersion;
-			}
+			return Init(dbObjectFactory, shDossierId, version);
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
 using Concevis.Data.Common;
 using Concevis.Data.Common.Entities;
@@ -10,15 +9,20 @@ using SOSTAT.Services.Repository;
 namespace SOSTAT.Services
 {
 	/// <summary>
-	/// The household's persons of one dossier version; enumeration includes persons marked deleted.
+	/// The household's persons of one dossier version; enumeration includes persons marked deleted, and Save
+	/// deletes their stored rows.
 	/// </summary>
-	public class HhPersonList : IEnumerable<HhPerson>
+	public class HhPersonList : DossierRowList<HhPerson>, IEnumerable<HhPerson>
 	{
-		private List<HhPerson> m_hhPersonen = new List<HhPerson>();
+		public HhPersonList()
+			: base(new List<HhPerson>(), null, (e, id) => e.ShDossierId = id, (e, v) => e.Version = v, e => e.InsDat = null)
+		{
+			m_deletesMarked = true;
+		}
 
 		public IEnumerator<HhPerson> GetEnumerator()
 		{
-			return m_hhPersonen.GetEnumerator();
+			return m_entries.GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
@@ -31,7 +35,7 @@ namespace SOSTAT.Services
 		/// </summary>
 		internal bool Init(CDbObjectFactory dbObjectFactory)
 		{
-			m_hhPersonen.Clear();
+			m_entries.Clear();
 			return true;
 		}
 
@@ -43,55 +47,9 @@ namespace SOSTAT.Services
 			List<int> hhPersonenIds = BoHhPerson.GetHhPersonenIds(shDossierId, version, dbObjectFactory);
 			if (hhPersonenIds.Count > 0)
 			{
-				m_hhPersonen = dbObjectFactory.ReadTypedEntityList<HhPerson>(BoHhPerson.GetSQLStatementAllHHPersonen(shDossierId, version, hhPersonenIds));
+				m_entries = dbObjectFactory.ReadTypedEntityList<HhPerson>(BoHhPerson.GetSQLStatementAllHHPersonen(shDossierId, version, hhPersonenIds));
 			}
 			return true;
-		}
-
-		internal void Insert(int shDossierId, int version)
-		{
-			foreach (HhPerson hhPerson in m_hhPersonen)
-			{
-				hhPerson.ShDossierId = shDossierId;
-				hhPerson.Version = version;
-			}
-		}
-
-		/// <summary>
-		/// Saves every person (insert or update) and deletes the stored rows of persons marked deleted;
-		/// false if any statement failed.
-		/// </summary>
-		internal bool Save(CDbObjectFactory dbObjectFactory, DbTransaction dbTransaction)
-		{
-			bool bOK = true;
-			foreach (HhPerson hhPerson in m_hhPersonen)
-			{
-				if (!hhPerson.Deleted)
-				{
-					bOK &= hhPerson.Save(dbObjectFactory, dbTransaction, false);
-				}
-				else if (!hhPerson.IsNew)
-				{
-					bOK &= hhPerson.Delete(dbObjectFactory, dbTransaction);
-				}
-			}
-			return bOK;
-		}
-
-		internal void SetNew()
-		{
-			foreach (HhPerson hhPerson in m_hhPersonen)
-			{
-				hhPerson.InsDat = null;
-			}
-		}
-
-		internal void ChangeVersion(int nVersion)
-		{
-			foreach (HhPerson hhPerson in m_hhPersonen)
-			{
-				hhPerson.Version = nVersion;
-			}
 		}
 
 		/// <summary>
@@ -106,9 +64,9 @@ namespace SOSTAT.Services
 				hhPerson.ShDossierId = shDossierId.Value;
 				hhPerson.Version = version;
 			}
-			hhPerson.HhPersonId = m_hhPersonen.Select(p => p.HhPersonId).DefaultIfEmpty(0).Max() + 1;
+			hhPerson.HhPersonId = m_entries.Select(p => p.HhPersonId).DefaultIfEmpty(0).Max() + 1;
 			hhPerson.DbRow.DbObjectFactory = dbObjectFactory;
-			m_hhPersonen.Add(hhPerson);
+			m_entries.Add(hhPerson);
 			return hhPerson;
 		}
 	}

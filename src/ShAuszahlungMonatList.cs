@@ -1,8 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Common;
-using Concevis.Data.Common;
-using Concevis.Data.Common.Entities;
 using SOSTAT.Entities.Model;
 using SOSTAT.Services.Repository;
 
@@ -11,90 +8,17 @@ namespace SOSTAT.Services
 	/// <summary>
 	/// The monthly payments of one dossier version: one entry per month (monat_id 1 to 12), in the order of the id table.
 	/// </summary>
-	public class ShAuszahlungMonatList : IEnumerable<ShAuszahlungMonat>
+	public class ShAuszahlungMonatList : DossierIdList<ShAuszahlungMonat>, IEnumerable<ShAuszahlungMonat>
 	{
-		private static int[] m_ids = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 };
-
-		private ShAuszahlungMonat[] m_entries = new ShAuszahlungMonat[m_ids.Length];
-
-		private Dictionary<int, CDbRow> m_dbRow = new Dictionary<int, CDbRow>();
-
-		/// <summary>
-		/// The entries' rows keyed by month (monat_id 1 to 12); each is the same object as the entry's DbRow.
-		/// </summary>
-		public Dictionary<int, CDbRow> DbRow
+		public ShAuszahlungMonatList()
+			: base(new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }, ShAuszahlungMonatRepository.GetSQLStatementAllShAuszahlungenMonat,
+				(e, id) => e.MonatId = id, (e, id) => e.ShDossierId = id, (e, v) => e.Version = v, e => e.InsDat = null)
 		{
-			get { return m_dbRow; }
 		}
 
 		public ShAuszahlungMonat[] ShAuszahlungMonat
 		{
-			get { return m_entries; }
-		}
-
-		/// <summary>
-		/// Builds one fresh entry per id; a null dossier id or version becomes 0. Always true.
-		/// </summary>
-		internal bool Init(CDbObjectFactory dbObjectFactory, int? shDossierId, int? version)
-		{
-			m_dbRow.Clear();
-			for (int i = 0; i < m_ids.Length; i++)
-			{
-				m_entries[i] = new ShAuszahlungMonat();
-				m_entries[i].MonatId = m_ids[i];
-				m_entries[i].ShDossierId = shDossierId.GetValueOrDefault();
-				m_entries[i].Version = version.GetValueOrDefault();
-				m_entries[i].DbRow.DbObjectFactory = dbObjectFactory;
-				m_dbRow.Add(m_ids[i], m_entries[i].DbRow);
-			}
-			return true;
-		}
-
-		internal void SetNew()
-		{
-			foreach (ShAuszahlungMonat entry in m_entries)
-			{
-				entry.InsDat = null;
-			}
-		}
-
-		/// <summary>
-		/// Copies the stored rows into the entries with the same id; entries without a row stay new.
-		/// </summary>
-		internal void Load(CDbObjectFactory dbObjectFactory, int shDossierId, int version)
-		{
-			m_entries = EntityHelper.CopyValues(m_entries,
-				dbObjectFactory.ReadTypedEntityList<ShAuszahlungMonat>(ShAuszahlungMonatRepository.GetSQLStatementAllShAuszahlungenMonat(shDossierId, version, m_ids)));
-		}
-
-		internal void Insert(int shDossierId, int version)
-		{
-			foreach (ShAuszahlungMonat entry in m_entries)
-			{
-				entry.ShDossierId = shDossierId;
-				entry.Version = version;
-			}
-		}
-
-		/// <summary>
-		/// Saves every entry (insert or update); false if any save failed.
-		/// </summary>
-		internal bool Save(CDbObjectFactory dbObjectFactory, DbTransaction dbTransaction)
-		{
-			bool b_OK = true;
-			foreach (ShAuszahlungMonat entry in m_entries)
-			{
-				b_OK &= entry.Save(dbObjectFactory, dbTransaction, false);
-			}
-			return b_OK;
-		}
-
-		internal void ChangeVersion(int nVersion)
-		{
-			foreach (ShAuszahlungMonat entry in m_entries)
-			{
-				entry.Version = nVersion;
-			}
+			get { return (ShAuszahlungMonat[])m_entries; }
 		}
 
 		/// <summary>
@@ -110,7 +34,7 @@ namespace SOSTAT.Services
 
 		public IEnumerator<ShAuszahlungMonat> GetEnumerator()
 		{
-			return ((IEnumerable<ShAuszahlungMonat>)m_entries).GetEnumerator();
+			return m_entries.GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
