@@ -53,7 +53,16 @@ namespace Concevis.Windows
 			return Write(scope, key, valueName, value, RegistryValueKind.DWord);
 		}
 
+		// Mono's registry mixes up keys opened and closed at once on several threads
+		private static readonly object s_lock = new object();
+
 		private static object Read(Scope scope, string key, string valueName)
+		{
+			lock (s_lock)
+				return ReadUnlocked(scope, key, valueName);
+		}
+
+		private static object ReadUnlocked(Scope scope, string key, string valueName)
 		{
 			object value = null;
 			if (scope != Scope.Machine)
@@ -68,6 +77,7 @@ namespace Concevis.Windows
 		/// <summary>Writes to HKEY_LOCAL_MACHINE for Machine, else to HKEY_CURRENT_USER.</summary>
 		private static bool Write(Scope scope, string key, string valueName, object value, RegistryValueKind kind)
 		{
+			lock (s_lock)
 			using (RegistryKey k = (scope == Scope.Machine ? Registry.LocalMachine : Registry.CurrentUser).CreateSubKey(key))
 			{
 				if (k == null)
