@@ -10,7 +10,11 @@ using Xunit;
 
 namespace SOSTAT.Services.Tests
 {
-	// One class: the proxy settings live in the run's registry and the tests change them.
+	// The proxy settings live in the run's registry and these tests change them: the classes that go
+	// through ProxyHelper share one collection, so they run one after the other.
+	// Process=own: .ci/run runs this class in a process of its own (Mono's SOAP client spoils the app settings).
+	[Collection("Proxy settings")]
+	[Trait("Process", "own")]
 	public class AutoupdateTests
 	{
 		static readonly string User = SOSTATRegistryService.ConfigKeyBase + "\\user";

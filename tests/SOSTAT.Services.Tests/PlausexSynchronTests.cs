@@ -15,11 +15,10 @@ using Xunit;
 namespace SOSTAT.Services.Tests
 {
 	// The synchronous central plausibility check against the hosts stand-in, through the progress and error dialogs (Xvfb).
+	[Collection("Proxy settings")]
 	public class PlausexSynchronTests
 	{
 		readonly CDbObjectFactory f = Db.Factory();
-		// Texts of the dialogs the jobs showed (error dialogs; message boxes by their caption).
-		readonly List<string> shown = new List<string>();
 
 		static SedexSettings Settings(string sUrlBase = "http://127.0.0.1:18080/sedex", string sSenderId = "T6-123456-1")
 		{
@@ -61,46 +60,17 @@ namespace SOSTAT.Services.Tests
 			return l;
 		}
 
-		// Runs the job on a UI thread; a timer closes the dialogs it opens besides the progress dialog, as a user would.
-		T Ui<T>(Func<Task<T>> job)
+		// What the dialogs of the job showed.
+		readonly List<string> shown = Ui.Shown;
+
+		public PlausexSynchronTests()
 		{
-			T result = default(T);
-			Thread t = new Thread(() =>
-			{
-				SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-				var timer = new System.Windows.Forms.Timer { Interval = 100 };
-				timer.Tick += (o, e) =>
-				{
-					foreach (Form form in Application.OpenForms.Cast<Form>().Where(x => !(x is PlausexCentralProgressDialog) && x.Visible).ToList())
-					{
-						if (form is ErrorDialog)
-						{
-							shown.Add(form.Controls.Find("textBoxErrorDescription", true)[0].Text);
-							((Button)form.Controls.Find("buttonOK", true)[0]).PerformClick();
-						}
-						else
-						{
-							shown.Add(form.Text);
-							form.Close();
-						}
-					}
-				};
-				timer.Start();
-				Task<T> task = job();
-				task.ContinueWith(x => Application.ExitThread(), TaskScheduler.FromCurrentSynchronizationContext());
-				Application.Run();
-				timer.Stop();
-				result = task.Result;
-			});
-			t.SetApartmentState(ApartmentState.STA);
-			t.Start();
-			t.Join();
-			return result;
+			shown.Clear();
 		}
 
 		eResult Run(PlausexCentralService svc, params ShDossierEx[] dossiers)
 		{
-			return Ui(() => ((IPlausexCentralSynchronStrategy)svc).ExecutePlausis(dossiers.ToList()));
+			return Ui.Run(() => ((IPlausexCentralSynchronStrategy)svc).ExecutePlausis(dossiers.ToList()));
 		}
 
 		static List<object[]> Rows(string sql, params object[] values)
@@ -157,7 +127,7 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal(new[] { Resources.IDS_PLAUSEX_CENTRAL_PLAUSIBLISIEREN }, shown);
 		}
 
-		[Fact(Skip = "hangs under Mono: the UI thread stops pumping after the ErrorDialog shown from the progress dialog closes")]
+		[Fact]
 		public void ASoapFaultOrAnUnreachableServiceEndsInFailedWithItsMessage()
 		{
 			ShDossierEx d = Saved();
@@ -168,7 +138,7 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal(2, shown.Count);
 		}
 
-		[Fact(Skip = "hangs under Mono: the UI thread stops pumping after the ErrorDialog shown from the progress dialog closes")]
+		[Fact]
 		public void ATimeoutIsRetriedUpToTheRetryLimit()
 		{
 			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
@@ -186,7 +156,7 @@ namespace SOSTAT.Services.Tests
 			}
 		}
 
-		[Fact(Skip = "hangs under Mono: the UI thread stops pumping after the ErrorDialog shown from the progress dialog closes")]
+		[Fact]
 		public void ATechnicalFindingRefusesTheBoardAndDeliveryFindingsAreNotStored()
 		{
 			ShDossierEx a = Saved(), b = Saved(2023), c = Saved(nNeubezueger: null);
