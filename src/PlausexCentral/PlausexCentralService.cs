@@ -540,6 +540,7 @@ namespace SOSTAT.Services.PlausexCentral
             // When bSendTimeOut is false, CheckInbox never times out and keeps polling until an
             // envelope arrives.
             m_bStopTimer = bSendTimeOut;
+            m_dtInboxPollingStartAt = DateTime.Now;
 
             boardStatus = BoardRepository.BoardStatus.None;
 
@@ -956,6 +957,7 @@ namespace SOSTAT.Services.PlausexCentral
             XmlSerializer serializer = new XmlSerializer(typeof(envelopeType));
             foreach (var item in innerMsgbFiles)
             {
+                sResponseFile = item.Replace("envl_", "data_");
                 Stream stream = File.OpenRead(item);
                 try
                 {
@@ -967,7 +969,6 @@ namespace SOSTAT.Services.PlausexCentral
                     if (!string.IsNullOrWhiteSpace(responseEnvelope.referenceMessageId))
                     {
 
-                        sResponseFile = item.Replace("envl_", "data_");
                         if (allFiles.Any(x => Path.GetFileName(x) == Path.GetFileName(sResponseFile)))
                         {
                             IBoardRepository boardRepositiory  = new BoardRepository(m_dbObjectFactory);

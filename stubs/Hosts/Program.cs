@@ -31,6 +31,7 @@ namespace Hosts
 			listener.Prefixes.Add($"http://127.0.0.1:{nPort}/");
 			listener.Start();
 			Console.WriteLine($"Hosts listening on http://127.0.0.1:{nPort}/, data in {DataDir}");
+			_ = Task.Run(() => SedexAdapter.Run(Environment.GetEnvironmentVariable("SEDEX_HOME")));
 			while (true)
 			{
 				HttpListenerContext ctx = await listener.GetContextAsync();
