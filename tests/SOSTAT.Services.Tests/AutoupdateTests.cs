@@ -10,10 +10,10 @@ using Xunit;
 
 namespace SOSTAT.Services.Tests
 {
-	// The proxy settings live in the run's registry and these tests change them: the classes that go
-	// through ProxyHelper share one collection, so they run one after the other.
+	// The settings live in the run's registry and these tests change them: the classes that write or
+	// depend on them share one collection, so they run one after the other.
 	// Process=own: .ci/run runs this class in a process of its own (Mono's SOAP client spoils the app settings).
-	[Collection("Proxy settings")]
+	[Collection("Settings")]
 	[Trait("Process", "own")]
 	public class AutoupdateTests
 	{

@@ -16,7 +16,7 @@ namespace SOSTAT.Services.Tests
 {
 	// The asynchronous central plausibility check, the yearly export and the loopback test through the sedex adapter stand-in
 	// of the hosts process (folders under SEDEX_HOME); one collection with the synchronous tests, whose message ids share the clock.
-	[Collection("Proxy settings")]
+	[Collection("Settings")]
 	public class PlausexAsynchronTests
 	{
 		static readonly string Home = Environment.GetEnvironmentVariable("SEDEX_HOME") ?? "/tmp/sostat-sedex";

@@ -15,7 +15,7 @@ using Xunit;
 namespace SOSTAT.Services.Tests
 {
 	// The synchronous central plausibility check against the hosts stand-in, through the progress and error dialogs (Xvfb).
-	[Collection("Proxy settings")]
+	[Collection("Settings")]
 	public class PlausexSynchronTests
 	{
 		readonly CDbObjectFactory f = Db.Factory();

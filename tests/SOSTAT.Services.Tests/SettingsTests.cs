@@ -8,6 +8,7 @@ using Xunit;
 namespace SOSTAT.Services.Tests
 {
 	// .ci/run gives the test run a temporary HOME, so Mono's registry files are the run's own.
+	[Collection("Settings")]
 	public class SettingsTests
 	{
 		static readonly string User = SOSTATRegistryService.ConfigKeyBase + "\\user";

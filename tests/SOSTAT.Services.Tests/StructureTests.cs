@@ -16,6 +16,7 @@ using Xunit;
 namespace SOSTAT.Services.Tests
 {
 	// Form structure, code tables, responsibilities and the local plausibility check; ids 91xx / -91xxx are this class's own.
+	[Collection("Settings")]
 	public class StructureTests
 	{
 		static readonly CDbValueInt32 German = new CDbValueInt32("sprache_id", 1);
