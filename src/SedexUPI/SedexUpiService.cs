@@ -189,8 +189,8 @@ namespace SOSTAT.Services.SedexUPI
 
 			if (nSeconds >= m_sedexSettings.Async.ResponseTimeout)
 			{
-				autoResetEvent.Set();
 				m_bReceiptTimeOut = true;
+				autoResetEvent.Set();
 				return;
 			}
 			string[] receiptFiles = Directory.GetFiles(m_sedexSettings.Async.Receipt);
@@ -211,8 +211,8 @@ namespace SOSTAT.Services.SedexUPI
 				int nSeconds = (int)(DateTime.Now - m_dtInboxPollingStartAt).TotalSeconds;
 				if (nSeconds >= m_sedexSettings.Async.ResponseTimeout)
 				{
-					autoResetEvent.Set();
 					m_bInboxResponseTimeOut = true;
+					autoResetEvent.Set();
 					return;
 				}
 			}

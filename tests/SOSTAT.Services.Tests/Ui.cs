@@ -29,6 +29,10 @@ namespace SOSTAT.Services.Tests
 		[ModuleInitializer]
 		internal static void Start()
 		{
+			if (s_ui != null)
+			{
+				return;
+			}
 			ManualResetEvent ready = new ManualResetEvent(false);
 			Thread t = new Thread(() =>
 			{
@@ -63,6 +67,7 @@ namespace SOSTAT.Services.Tests
 		// Runs the job on the UI thread and waits for its end.
 		public static T Run<T>(Func<Task<T>> job)
 		{
+			Start();
 			Task<T> task = null;
 			s_ui.Send(_ => task = job(), null);
 			return task.Result;
