@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
 using Concevis.Data.Common;
 
 namespace SOSTAT.Services.Tests
@@ -11,6 +13,27 @@ namespace SOSTAT.Services.Tests
 		public static CDbObjectFactory Factory()
 		{
 			return new CDbObjectFactory(ConnectionString);
+		}
+
+		// The rows of a query with the parameters @p0, @p1, ...
+		public static List<object[]> Rows(string sql, params object[] values)
+		{
+			List<object[]> rows = new List<object[]>();
+			using (var c = new SqlConnection(ConnectionString))
+			using (var cmd = new SqlCommand(sql, c))
+			{
+				for (int i = 0; i < values.Length; i++)
+					cmd.Parameters.AddWithValue("@p" + i, values[i]);
+				c.Open();
+				using (var r = cmd.ExecuteReader())
+					while (r.Read())
+					{
+						object[] row = new object[r.FieldCount];
+						r.GetValues(row);
+						rows.Add(row);
+					}
+			}
+			return rows;
 		}
 
 		public static CDbObjectFactory JuraFactory()

@@ -79,29 +79,9 @@ namespace SOSTAT.Services.Tests
 			return l;
 		}
 
-		static List<object[]> Rows(string sql, params object[] values)
-		{
-			List<object[]> rows = new List<object[]>();
-			using (var c = new SqlConnection(Db.ConnectionString))
-			using (var cmd = new SqlCommand(sql, c))
-			{
-				for (int i = 0; i < values.Length; i++)
-					cmd.Parameters.AddWithValue("@p" + i, values[i]);
-				c.Open();
-				using (var r = cmd.ExecuteReader())
-					while (r.Read())
-					{
-						object[] row = new object[r.FieldCount];
-						r.GetValues(row);
-						rows.Add(row);
-					}
-			}
-			return rows;
-		}
-
 		static int BoardStatus(string sExportId)
 		{
-			return (int)Rows("SELECT board_status_id FROM board WHERE export_id = @p0", sExportId).Single()[0];
+			return (int)Db.Rows("SELECT board_status_id FROM board WHERE export_id = @p0", sExportId).Single()[0];
 		}
 
 		static void Until(Func<bool> done)
@@ -141,10 +121,10 @@ namespace SOSTAT.Services.Tests
 			ShDossierEx a = Saved(nGeschlecht: null), b = Saved();
 			Assert.Equal(eResult.SUCCESS, Check(Settings(), a, b));
 
-			object[] plausi = Rows("SELECT plausi_nr, board_id FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0 ORDER BY plausi_nr", a.ShDossierId).First();
+			object[] plausi = Db.Rows("SELECT plausi_nr, board_id FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0 ORDER BY plausi_nr", a.ShDossierId).First();
 			Assert.Equal(101, plausi[0]);
-			Assert.Equal(new[] { 201 }, Rows("SELECT plausi_nr FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0", b.ShDossierId).Select(r => (int)r[0]));
-			object[] board = Rows("SELECT board_status_id, board_art_id, dateiname FROM board WHERE board_id = @p0", plausi[1]).Single();
+			Assert.Equal(new[] { 201 }, Db.Rows("SELECT plausi_nr FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0", b.ShDossierId).Select(r => (int)r[0]));
+			object[] board = Db.Rows("SELECT board_status_id, board_art_id, dateiname FROM board WHERE board_id = @p0", plausi[1]).Single();
 			Assert.Equal(new object[] { 3, 1 }, board.Take(2));
 			Assert.False(File.Exists(Path.Combine(Home, "inbox", (string)board[2])));
 			Assert.Empty(shown);
@@ -161,7 +141,7 @@ namespace SOSTAT.Services.Tests
 
 			Until(() => BoardStatus(r.MessageId) == 3 && shown.Count > 0);
 			Assert.Equal(new[] { Resources.IDS_SEDEX_EXPORT_DOSSIERS }, shown);
-			Assert.Equal(new[] { 201 }, Rows("SELECT plausi_nr FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0 AND version = 2024", d.ShDossierId).Select(x => (int)x[0]));
+			Assert.Equal(new[] { 201 }, Db.Rows("SELECT plausi_nr FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0 AND version = 2024", d.ShDossierId).Select(x => (int)x[0]));
 		}
 
 		[Fact]
@@ -172,7 +152,7 @@ namespace SOSTAT.Services.Tests
 			Saved(132024, 2023, nSlt: nSlt);
 			OpResult r = Export(Settings(), nSlt);
 			Until(() => BoardStatus(r.MessageId) == 2 && shown.Count > 0);
-			Assert.Contains("(2023)", (string)Rows("SELECT rueckmeldung FROM board WHERE export_id = @p0", r.MessageId).Single()[0]);
+			Assert.Contains("(2023)", (string)Db.Rows("SELECT rueckmeldung FROM board WHERE export_id = @p0", r.MessageId).Single()[0]);
 			Assert.Equal(new[] { Resources.IDS_SEDEX_EXPORT_DOSSIERS }, shown);
 		}
 

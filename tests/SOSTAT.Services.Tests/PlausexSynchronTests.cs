@@ -73,29 +73,9 @@ namespace SOSTAT.Services.Tests
 			return Ui.Run(() => ((IPlausexCentralSynchronStrategy)svc).ExecutePlausis(dossiers.ToList()));
 		}
 
-		static List<object[]> Rows(string sql, params object[] values)
-		{
-			List<object[]> rows = new List<object[]>();
-			using (var c = new SqlConnection(Db.ConnectionString))
-			using (var cmd = new SqlCommand(sql, c))
-			{
-				for (int i = 0; i < values.Length; i++)
-					cmd.Parameters.AddWithValue("@p" + i, values[i]);
-				c.Open();
-				using (var r = cmd.ExecuteReader())
-					while (r.Read())
-					{
-						object[] row = new object[r.FieldCount];
-						r.GetValues(row);
-						rows.Add(row);
-					}
-			}
-			return rows;
-		}
-
 		static List<object[]> Findings(ShDossierEx d)
 		{
-			return Rows("SELECT plausi_nr, board_id FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0 AND version = 0 ORDER BY plausi_nr", d.ShDossierId);
+			return Db.Rows("SELECT plausi_nr, board_id FROM sh_dossier_plausi_plausex WHERE sh_dossier_id = @p0 AND version = 0 ORDER BY plausi_nr", d.ShDossierId);
 		}
 
 		[Fact]
@@ -107,11 +87,11 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal(new[] { 101, 201 }, Findings(a).Select(r => (int)r[0]));
 			Assert.Equal(new[] { 201 }, Findings(b).Select(r => (int)r[0]));
 			int nBoard = (int)Findings(a)[0][1];
-			object[] board = Rows("SELECT board_status_id, board_art_id, export_id FROM board WHERE board_id = @p0", nBoard).Single();
+			object[] board = Db.Rows("SELECT board_status_id, board_art_id, export_id FROM board WHERE board_id = @p0", nBoard).Single();
 			Assert.Equal(new object[] { 3, 1 }, board.Take(2));
-			Assert.Equal(new[] { 1000 }, Rows("SELECT status_code FROM sedex_transport_history WHERE message_id = @p0", board[2]).Select(r => (int)r[0]));
-			Assert.Equal(2, Rows("SELECT 1 FROM board_sh_dossier WHERE board_id = @p0", nBoard).Count);
-			Assert.Equal(new[] { "2:1:1", "2:2:2" }, Rows("SELECT p.phase_status, e.etappe_nr, e.etappe_status FROM phase p JOIN etappe e ON e.board_id = p.board_id AND e.phase_nr = p.phase_nr WHERE p.board_id = @p0 ORDER BY e.etappe_nr", nBoard)
+			Assert.Equal(new[] { 1000 }, Db.Rows("SELECT status_code FROM sedex_transport_history WHERE message_id = @p0", board[2]).Select(r => (int)r[0]));
+			Assert.Equal(2, Db.Rows("SELECT 1 FROM board_sh_dossier WHERE board_id = @p0", nBoard).Count);
+			Assert.Equal(new[] { "2:1:1", "2:2:2" }, Db.Rows("SELECT p.phase_status, e.etappe_nr, e.etappe_status FROM phase p JOIN etappe e ON e.board_id = p.board_id AND e.phase_nr = p.phase_nr WHERE p.board_id = @p0 ORDER BY e.etappe_nr", nBoard)
 				.Select(r => $"{r[0]}:{r[1]}:{r[2]}"));
 			Assert.Empty(shown);
 		}
@@ -163,10 +143,10 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal(eResult.SUCCESS, Run(new PlausexCentralService(1, f, "3.0", Settings()), a, b, c));
 
 			Assert.Equal(new[] { 201, 3001 }, Findings(b).Select(r => (int)r[0]));
-			object[] board = Rows("SELECT board_status_id, rueckmeldung FROM board WHERE board_id = @p0", Findings(b)[0][1]).Single();
+			object[] board = Db.Rows("SELECT board_status_id, rueckmeldung FROM board WHERE board_id = @p0", Findings(b)[0][1]).Single();
 			Assert.Equal(2, board[0]);
 			Assert.Contains("(2023)", (string)board[1]);
-			Assert.Empty(Rows("SELECT 1 FROM sh_dossier_plausi_plausex WHERE plausi_nr = 100000"));
+			Assert.Empty(Db.Rows("SELECT 1 FROM sh_dossier_plausi_plausex WHERE plausi_nr = 100000"));
 			Assert.Contains("(2023)", Assert.Single(shown));
 		}
 
