@@ -791,9 +791,9 @@ namespace SOSTAT.Services.PlausexCentral
             if (nTestTimePassed >= (m_bTest ? m_sedexSettings.Async.ResponseTimeoutTest : m_sedexSettings.Async.ResponseTimeout))
             {
                 //Stop
-                autoEvent.Set();
                 m_bReceiptTimeOut = true;
                 LastErrorMessage = Resources.IDS_SEDEX_NO_RECEIPT_FOUND;
+                autoEvent.Set();
                 return;
             }
 
@@ -817,8 +817,8 @@ namespace SOSTAT.Services.PlausexCentral
                 if ((int)(DateTime.Now - m_dtInboxPollingStartAt).TotalSeconds >= m_sedexSettings.Async.ResponseTimeout)
                 {
                     //Stop
-                    autoEvent.Set();
                     m_bInboxResponseTimeOut = true;
+                    autoEvent.Set();
                     return;
                 }
             }
