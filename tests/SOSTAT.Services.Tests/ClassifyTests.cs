@@ -33,13 +33,7 @@ namespace SOSTAT.Services.Tests
 
 		void Save(ShDossierEx d, bool bNew)
 		{
-			using (var c = f.CreateConnection())
-			{
-				c.Open();
-				var tx = c.BeginTransaction();
-				Assert.True(d.SaveAll(f, tx, false, bNew));
-				tx.Commit();
-			}
+			Db.InTransaction(f, tx => d.SaveAll(f, tx, false, bNew));
 		}
 
 		ShDossierEx Loaded(int nId, int nVersion)
@@ -163,13 +157,7 @@ namespace SOSTAT.Services.Tests
 
 		void Transfer(ShDossierEx d, bool bDeleteAuszahlungen)
 		{
-			using (var c = f.CreateConnection())
-			{
-				c.Open();
-				var tx = c.BeginTransaction();
-				Assert.True(new DossierTransferService(f, tx).Transfer(d, 2016, bDeleteAuszahlungen, tx));
-				tx.Commit();
-			}
+			Db.InTransaction(f, tx => new DossierTransferService(f, tx).Transfer(d, 2016, bDeleteAuszahlungen, tx));
 		}
 	}
 }

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Data.SqlClient;
 using Concevis.Data.Common;
+using Xunit;
 
 namespace SOSTAT.Services.Tests
 {
@@ -13,6 +16,18 @@ namespace SOSTAT.Services.Tests
 		public static CDbObjectFactory Factory()
 		{
 			return new CDbObjectFactory(ConnectionString);
+		}
+
+		// Runs the work in one transaction and commits it when it succeeded, as the program does.
+		public static void InTransaction(CDbObjectFactory f, Func<DbTransaction, bool> work)
+		{
+			using (DbConnection c = f.CreateConnection())
+			{
+				c.Open();
+				DbTransaction tx = c.BeginTransaction();
+				Assert.True(work(tx));
+				tx.Commit();
+			}
 		}
 
 		// The rows of a query with the parameters @p0, @p1, ...

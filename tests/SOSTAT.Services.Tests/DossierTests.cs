@@ -39,13 +39,7 @@ namespace SOSTAT.Services.Tests
 
 		static void Save(CDbObjectFactory f, ShDossierEx d, bool newNumber = true)
 		{
-			using (DbConnection con = f.CreateConnection())
-			{
-				con.Open();
-				DbTransaction tx = con.BeginTransaction();
-				Assert.True(d.SaveAll(f, tx, false, newNumber));
-				tx.Commit();
-			}
+			Db.InTransaction(f, tx => d.SaveAll(f, tx, false, newNumber));
 		}
 
 		static ShDossierEx Load(CDbObjectFactory f, int id, int version, bool jura = false)
@@ -179,13 +173,7 @@ namespace SOSTAT.Services.Tests
 			Save(f, back, false);
 			string wbsl = "SELECT count(*) FROM sh_wbsl_einkommen WHERE b_in_abklaerung = 1 AND sh_dossier_id = " + d.ShDossierId;
 			string bedarf = "SELECT count(*) FROM sh_bedarf WHERE sh_dossier_id = " + d.ShDossierId;
-			using (DbConnection con = f.CreateConnection())
-			{
-				con.Open();
-				DbTransaction tx = con.BeginTransaction();
-				Assert.True(BoDossier.CleanDossier(d.ShDossierId, 0, f, tx));
-				tx.Commit();
-			}
+			Db.InTransaction(f, tx => BoDossier.CleanDossier(d.ShDossierId, 0, f, tx));
 			Assert.Equal(1, Count(f, wbsl));
 			Assert.Equal(0, Count(f, bedarf));
 			Assert.Equal(0, Load(f, d.ShDossierId, 0).CalcBruttoBedarf());
@@ -241,13 +229,7 @@ namespace SOSTAT.Services.Tests
 			CDbObjectFactory f = Db.Factory();
 			ShDossierEx d = Create(f, 1);
 			Save(f, d);
-			using (DbConnection con = f.CreateConnection())
-			{
-				con.Open();
-				DbTransaction tx = con.BeginTransaction();
-				Assert.Equal(1, BoDossier.SetNeubezueger(d.ShDossierId, 0, 1, f, tx));
-				tx.Commit();
-			}
+			Db.InTransaction(f, tx => BoDossier.SetNeubezueger(d.ShDossierId, 0, 1, f, tx) == 1);
 			Assert.Equal(1, BoDossier.SetBearbeitetFlag(new List<int> { d.ShDossierId }, 0, 1, f));
 			ShDossierEx back = Load(f, d.ShDossierId, 0);
 			Assert.Equal(1, back.Neubezuegerrecord);
@@ -319,13 +301,7 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal("Administrator", m.Username);
 			Assert.Equal(7, m.SozialleistungstraegerId);
 			Assert.Null(repo.GetLastMutation(d.ShDossierId, 0, "Budget"));
-			using (DbConnection con = f.CreateConnection())
-			{
-				con.Open();
-				DbTransaction tx = con.BeginTransaction();
-				Assert.True(repo.CopySektionMutations(d.ShDossierId, 0, 2024, tx));
-				tx.Commit();
-			}
+			Db.InTransaction(f, tx => repo.CopySektionMutations(d.ShDossierId, 0, 2024, tx));
 			Assert.Equal(m.MutDat, repo.GetLastMutation(d.ShDossierId, 2024, "Verwaltung").MutDat);
 			Assert.True(repo.DeclassifySektionMutations(d.ShDossierId, 2024, null));
 			Assert.Null(repo.GetLastMutation(d.ShDossierId, 2024, "Verwaltung"));

@@ -85,13 +85,7 @@ namespace SOSTAT.Services.Tests
 			d.ShBedarfList.ShBedarf[0].Betrag = 800;
 			d.AddHhPerson().Nachname = "Muster";
 			d.AddUePersonEx().Nachname = "Muster";
-			using (var con = F.CreateConnection())
-			{
-				con.Open();
-				var tx = con.BeginTransaction();
-				Assert.True(d.SaveAll(F, tx, false, true));
-				tx.Commit();
-			}
+			Db.InTransaction(F, tx => d.SaveAll(F, tx, false, true));
 			Assert.True(!classify || new DossierClassifyService(F).Classify(d, year, false) && new DossierClassifyService(F).Classify(d, 130000 + year, false));
 			return d;
 		}

@@ -67,13 +67,7 @@ namespace SOSTAT.Services.Tests
 			d.Adresse.Nachname = "Muster";
 			d.Antragsteller.GeschlechtId = nGeschlecht;
 			d.Antragsteller.DatGeburt = new DateTime(1980, 5, 1);
-			using (var c = f.CreateConnection())
-			{
-				c.Open();
-				var tx = c.BeginTransaction();
-				Assert.True(d.SaveAll(f, tx, false, true));
-				tx.Commit();
-			}
+			Db.InTransaction(f, tx => d.SaveAll(f, tx, false, true));
 			ShDossierEx l = new ShDossierEx { ShDossierId = d.ShDossierId, Version = nVersion };
 			Assert.True(l.LoadAll(f));
 			return l;

@@ -266,13 +266,7 @@ namespace SOSTAT.Services.Tests
 
 			// a partial run replaces only the findings of its part
 			Sql("UPDATE sh_dossier SET sh_leistungsart_id = 1, gemeinde_id = 9105 WHERE sh_dossier_id = -91001");
-			using (DbConnection con = Db.Factory().CreateConnection())
-			{
-				con.Open();
-				DbTransaction tx = con.BeginTransaction();
-				Assert.True(BoPlausi.ExecutePlausis(1, -91001, 0, "administration", Db.Factory(), tx));
-				tx.Commit();
-			}
+			Db.InTransaction(Db.Factory(), tx => BoPlausi.ExecutePlausis(1, -91001, 0, "administration", Db.Factory(), tx));
 			Assert.Equal(new[] { 3, 4, 5, 6, 7 }, findings(-91001));
 
 			// dossiers of the year with an address, without those whose payments ended before July of the year before
