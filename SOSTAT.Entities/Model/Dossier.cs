@@ -1,4 +1,5 @@
-// Entity classes of the dossier tables (one property per column the code uses).
+// Entity classes of the dossier tables (one property per column the code uses; the tables of the dossier lists,
+// whose rows EntityHelper.CopyValues fills column by column, declare every column of their table).
 using System;
 
 namespace SOSTAT.Entities.Model
@@ -125,6 +126,8 @@ namespace SOSTAT.Entities.Model
 		public int BedarfsartId { get { return GetValue<int>("bedarfsart_id"); } set { SetValue("bedarfsart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? MassnahmeGrundId { get { return GetValue<int?>("massnahme_grund_id"); } set { SetValue("massnahme_grund_id", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -137,6 +140,8 @@ namespace SOSTAT.Entities.Model
 		public int BedarfsartId { get { return GetValue<int>("bedarfsart_id"); } set { SetValue("bedarfsart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? MassnahmeGrundId { get { return GetValue<int?>("massnahme_grund_id"); } set { SetValue("massnahme_grund_id", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -149,6 +154,7 @@ namespace SOSTAT.Entities.Model
 		public int EinkommensartId { get { return GetValue<int>("einkommensart_id"); } set { SetValue("einkommensart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -160,6 +166,7 @@ namespace SOSTAT.Entities.Model
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int Indx { get { return GetValue<int>("indx"); } set { SetValue("indx", value); } }
 		public int? ErwerbsituationId { get { return GetValue<int?>("erwerbsituation_id"); } set { SetValue("erwerbsituation_id", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -172,6 +179,7 @@ namespace SOSTAT.Entities.Model
 		public int AusgabeartId { get { return GetValue<int>("ausgabeart_id"); } set { SetValue("ausgabeart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -183,6 +191,7 @@ namespace SOSTAT.Entities.Model
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int MonatId { get { return GetValue<int>("monat_id"); } set { SetValue("monat_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -194,6 +203,7 @@ namespace SOSTAT.Entities.Model
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int BedarfsartId { get { return GetValue<int>("bedarfsart_id"); } set { SetValue("bedarfsart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -204,6 +214,8 @@ namespace SOSTAT.Entities.Model
 		public int ShDossierId { get { return GetValue<int>("sh_dossier_id"); } set { SetValue("sh_dossier_id", value); } }
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int MassnahmeId { get { return GetValue<int>("massnahme_id"); } set { SetValue("massnahme_id", value); } }
+		public string Kommentar { get { return GetValue<string>("kommentar"); } set { SetValue("kommentar", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -214,6 +226,7 @@ namespace SOSTAT.Entities.Model
 		public int ShDossierId { get { return GetValue<int>("sh_dossier_id"); } set { SetValue("sh_dossier_id", value); } }
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int MerkmalId { get { return GetValue<int>("merkmal_id"); } set { SetValue("merkmal_id", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -225,6 +238,7 @@ namespace SOSTAT.Entities.Model
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int ShEinkommensartId { get { return GetValue<int>("sh_einkommensart_id"); } set { SetValue("sh_einkommensart_id", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -237,6 +251,7 @@ namespace SOSTAT.Entities.Model
 		public int ShEinkommensartId { get { return GetValue<int>("sh_einkommensart_id"); } set { SetValue("sh_einkommensart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -248,6 +263,7 @@ namespace SOSTAT.Entities.Model
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int ZusatzfeldId { get { return GetValue<int>("zusatzfeld_id"); } set { SetValue("zusatzfeld_id", value); } }
 		public string Wert { get { return GetValue<string>("wert"); } set { SetValue("wert", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -259,6 +275,7 @@ namespace SOSTAT.Entities.Model
 		public int Version { get { return GetValue<int>("version"); } set { SetValue("version", value); } }
 		public int ZusatzfeldId { get { return GetValue<int>("zusatzfeld_id"); } set { SetValue("zusatzfeld_id", value); } }
 		public string Wert { get { return GetValue<string>("wert"); } set { SetValue("wert", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -315,6 +332,7 @@ namespace SOSTAT.Entities.Model
 		public int? EinkommensartId { get { return GetValue<int?>("einkommensart_id"); } set { SetValue("einkommensart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -328,6 +346,8 @@ namespace SOSTAT.Entities.Model
 		public int? BedarfsartId { get { return GetValue<int?>("bedarfsart_id"); } set { SetValue("bedarfsart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? MassnahmeGrundId { get { return GetValue<int?>("massnahme_grund_id"); } set { SetValue("massnahme_grund_id", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -341,6 +361,8 @@ namespace SOSTAT.Entities.Model
 		public int? BedarfsartId { get { return GetValue<int?>("bedarfsart_id"); } set { SetValue("bedarfsart_id", value); } }
 		public double? Betrag { get { return GetValue<double?>("betrag"); } set { SetValue("betrag", value); } }
 		public int? InAbklaerung { get { return GetValue<int?>("b_in_abklaerung"); } set { SetValue("b_in_abklaerung", value); } }
+		public int? MassnahmeGrundId { get { return GetValue<int?>("massnahme_grund_id"); } set { SetValue("massnahme_grund_id", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 
@@ -353,6 +375,7 @@ namespace SOSTAT.Entities.Model
 		public int UePersonId { get { return GetValue<int>("ue_person_id"); } set { SetValue("ue_person_id", value); } }
 		public int Indx { get { return GetValue<int>("indx"); } set { SetValue("indx", value); } }
 		public int? ErwerbsituationId { get { return GetValue<int?>("erwerbsituation_id"); } set { SetValue("erwerbsituation_id", value); } }
+		public int? Plausiproblem { get { return GetValue<int?>("b_plausiproblem"); } set { SetValue("b_plausiproblem", value); } }
 		public DateTime? InsDat { get { return GetValue<DateTime?>("ins_dat"); } set { SetValue("ins_dat", value); } }
 	}
 

@@ -33,6 +33,9 @@ namespace SOSTAT.Services.Tests
 			d.AntragstellerEinkommenList.AntragstellerEinkommen[0].Betrag = 2000;
 			d.AntragstellerEinkommenList.AntragstellerEinkommen[0].InAbklaerung = 1;
 			d.ShBedarfList.ShBedarf[0].Betrag = 3000;
+			d.ShMassnahmeList.ShMassnahme[0].Deleted = false;
+			d.ShMassnahmeList.ShMassnahme[0].Kommentar = "Deutschkurs";
+			d.AntragstellerBedarfList.AntragstellerBedarf[0].MassnahmeGrundId = 2;
 			d.WeitereUeEinkommen = 1;
 			return d;
 		}
@@ -132,6 +135,8 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal("Muster", back.Adresse.Nachname);
 			Assert.Equal("Carla", Assert.Single(back.UePersonList).Vorname);
 			Assert.Equal(3000, back.CalcBruttoBedarf());
+			Assert.Equal("Deutschkurs", back.ShMassnahmeList.ShMassnahme[0].Kommentar);
+			Assert.Equal(2, back.AntragstellerBedarfList.AntragstellerBedarf[0].MassnahmeGrundId);
 		}
 
 		[Fact]
