@@ -826,7 +826,7 @@ namespace SOSTAT.Services.Impex
 		}
 
 		/// <summary>
-		/// version.xml declares Windows-1252, but the writer uses the system ANSI code page. Values
+		/// version.xml declares Windows-1252 and is written in that code page. Values
 		/// are written without XML escaping. Returns false and shows a message on any error.
 		/// </summary>
 		private bool WriteHeader(string sFilename, Transformation.eExportTyp eExportType)
@@ -840,7 +840,7 @@ namespace SOSTAT.Services.Impex
 					sFilename = ExportPath + "version.xml";
 				}
 
-				StreamWriter swFile = new StreamWriter(sFilename, false, Encoding.Default);
+				StreamWriter swFile = new StreamWriter(sFilename, false, Encoding.GetEncoding(1252));
 
 				swFile.WriteLine("<?xml version=\"1.0\" encoding=\"Windows-1252\"?>");
 				swFile.WriteLine("<Export>");
@@ -912,8 +912,8 @@ namespace SOSTAT.Services.Impex
 				string sKeyName = string.Empty;
 				string sExtension = string.Empty;
 				DataSet oDsl = null;
-				StreamWriter swfExt = new StreamWriter(sExtensionFilename, false, Encoding.Default);
-				StreamWriter swfExtBfs = new StreamWriter(sExtensionBfsFilename, false, Encoding.Default);
+				StreamWriter swfExt = new StreamWriter(sExtensionFilename, false, Encoding.GetEncoding(1252));
+				StreamWriter swfExtBfs = new StreamWriter(sExtensionBfsFilename, false, Encoding.GetEncoding(1252));
 
 				swfExt.WriteLine("<?xml version=\"1.0\" encoding=\"Windows-1252\"?>");
 				swfExtBfs.WriteLine("<?xml version=\"1.0\" encoding=\"Windows-1252\"?>");
@@ -1020,7 +1020,7 @@ namespace SOSTAT.Services.Impex
 		{
 			try
 			{
-				StreamWriter swfUFBN = new StreamWriter(sFilename, false, Encoding.Default);
+				StreamWriter swfUFBN = new StreamWriter(sFilename, false, Encoding.GetEncoding(1252));
 				DataSet oDsl = null;
 
 				swfUFBN.WriteLine("<?xml version=\"1.0\" encoding=\"Windows-1252\"?>");
@@ -1074,7 +1074,7 @@ namespace SOSTAT.Services.Impex
 		{
 			try
 			{
-				StreamWriter swfInfr = new StreamWriter(sInfrastrukturFilename, false, Encoding.Default);
+				StreamWriter swfInfr = new StreamWriter(sInfrastrukturFilename, false, Encoding.GetEncoding(1252));
 				DataSet oDsl = null;
 
 				swfInfr.WriteLine("<?xml version=\"1.0\" encoding=\"Windows-1252\"?>");
@@ -1131,7 +1131,7 @@ namespace SOSTAT.Services.Impex
 		/// </summary>
 		private bool WriteAutoupdateLog(string sAutoupdateLogFilename)
 		{
-			StreamWriter swfAutoupdateLog = new StreamWriter(sAutoupdateLogFilename, false, Encoding.Default);
+			StreamWriter swfAutoupdateLog = new StreamWriter(sAutoupdateLogFilename, false, Encoding.GetEncoding(1252));
 			DataSet oDsl = null;
 
 			swfAutoupdateLog.WriteLine("<?xml version=\"1.0\" encoding=\"Windows-1252\"?>");
@@ -1176,7 +1176,7 @@ namespace SOSTAT.Services.Impex
 		{
 			try
 			{
-				StreamWriter swfOut = new StreamWriter(sFilename, false, Encoding.Default);
+				StreamWriter swfOut = new StreamWriter(sFilename, false, Encoding.GetEncoding(1252));
 				DataSet oDsl = null;
 
 				swfOut.WriteLine("<?xml version=\"1.0\" encoding=\"Windows-1252\"?>");

@@ -356,7 +356,7 @@ namespace SOSTAT.Services.Impex
 
       foreach (var file in fFileList)
       {
-        string str2 = System.IO.File.ReadAllText(file, Encoding.Default);
+        string str2 = System.IO.File.ReadAllText(file, Encoding.GetEncoding(1252));
 
         // An empty part or a part without rows returns true at once, without loading the rest of
         // the parts and without incrementing m_nImportFileCount.

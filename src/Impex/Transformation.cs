@@ -551,11 +551,10 @@ namespace SOSTAT.Services.Impex
             try
             {
                 int nStart = 0;
-                // The file is opened with overwrite (append = false) and the system default ANSI
-                // code page. That must match the Windows-1252 declaration written further down, or
-                // readers will decode non-ASCII characters wrongly.
+                // The file is opened with overwrite (append = false) and code page 1252, which
+                // matches the Windows-1252 declaration written further down.
                 StreamWriter oWriter = new StreamWriter(this.m_Transformation.sXMLFile
-                                                       , false, System.Text.Encoding.Default);
+                                                       , false, System.Text.Encoding.GetEncoding(1252));
                 DataSet rsSrcTable = null;
                 rsSrcTable = new DataSet();
                 DataSet rsDestTable = null;

@@ -78,13 +78,13 @@ namespace SOSTAT.Services.Tests
 			d.DbRow.DbValues["sozialleistungstraeger_id"] = new CDbValueInt32("sozialleistungstraeger_id", 7);
 			d.DatErsteAuszahlung = new DateTime(firstPaymentYear == 0 ? year : firstPaymentYear, 3, 1);
 			d.BetragTotAuszahlungen = 1234.5;
-			d.Adresse.Nachname = "Muster";
-			d.Adresse.Vorname = "Anna";
+			d.Adresse.Nachname = "Hübner";
+			d.Adresse.Vorname = "Jürg";
 			d.Antragsteller.DatGeburt = new DateTime(1980, 5, 17);
 			d.Antragsteller.InChSeitJahr = 1999;
 			d.ShBedarfList.ShBedarf[0].Betrag = 800;
-			d.AddHhPerson().Nachname = "Muster";
-			d.AddUePersonEx().Nachname = "Muster";
+			d.AddHhPerson().Nachname = "Hübner-Zäch";
+			d.AddUePersonEx().Nachname = "Hübner";
 			Db.InTransaction(F, tx => d.SaveAll(F, tx, false, true));
 			Assert.True(!classify || new DossierClassifyService(F).Classify(d, year, false) && new DossierClassifyService(F).Classify(d, 130000 + year, false));
 			return d;
@@ -179,6 +179,8 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal(1, import.DossierImportCount);
 			int id = IdOf(d.Dossiernummer);
 			Assert.Equal(before, new[] { 0, 2023, 132023 }.Select(v => Text(Load(id, v))).ToArray());
+			ShDossierEx back = Load(id, 0);
+			Assert.Equal("Jürg Hübner Hübner-Zäch", back.Adresse.Vorname + " " + back.Adresse.Nachname + " " + back.HhPersonList.First().Nachname);
 		}
 
 		[Fact]
