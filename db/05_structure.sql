@@ -42,9 +42,6 @@ create table v_fachstelle (fachstellen_id integer primary key, email varchar(255
 create table v_fachstelle_kanton (kanton_id integer, fachstellen_id integer, primary key (kanton_id, fachstellen_id));
 create table ged_url (ged_url varchar(1000));
 create table ged_docs (typedoc varchar(100), subtypedoc varchar(100));
--- SQL Server compares an int column with LIKE as text
-create function int_like(integer, text) returns boolean language sql immutable as $$ select $1::text like $2 $$;
-create operator ~~ (leftarg = integer, rightarg = text, function = int_like);
 
 -- responsibilities: v_sh_zustaendigkeit from the master data, sh_zustaendigkeit the ones taken over by this installation
 create table v_sh_zustaendigkeit (gemeinde_id integer, sozialleistungstraeger_id integer, sh_leistungstyp_id integer, dat_von timestamp, dat_bis timestamp);

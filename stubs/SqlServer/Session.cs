@@ -19,6 +19,8 @@ namespace SqlServer
 		NpgsqlTransaction tx;
 		long txId;
 		string bulkTable;
+		// the aliases of the request being run, as written: PostgreSQL gives them in lower case
+		Dictionary<string, string> aliases = new Dictionary<string, string>();
 		TdsWriter w = new TdsWriter();
 
 		public Session(TcpClient client, string pgConnectionString)
@@ -320,7 +322,7 @@ namespace SqlServer
 		void Result(NpgsqlDataReader rd, int doneToken, int[] flags = null)
 		{
 			var rows = ReadRows(rd);
-			var cols = Enumerable.Range(0, rd.FieldCount).Select(i => (PgType(rd, i, rows), rd.GetName(i) == "?column?" ? "" : rd.GetName(i), flags?[i] ?? 0x09)).ToList();
+			var cols = Enumerable.Range(0, rd.FieldCount).Select(i => (PgType(rd, i, rows), rd.GetName(i) == "?column?" ? "" : aliases.TryGetValue(rd.GetName(i), out var a) ? a : rd.GetName(i), flags?[i] ?? 0x09)).ToList();
 			// the client reads a NOT NULL column of a nullable type as its fixed-length type (only the bulk copy's empty result has such columns)
 			foreach (var c in cols.Where(c => (c.Item3 & 1) == 0))
 			{
@@ -354,6 +356,7 @@ namespace SqlServer
 			}
 			else
 			{
+				aliases = Translator.Aliases(sql);
 				bool ok = Exec(Translator.Translate(sql, (_, _) => null, new Dictionary<string, string>()), new List<NpgsqlParameter>(), rd => Result(rd, 0xFD), out long n);
 				w.Done(0xFD, ok ? (n >= 0 ? DoneCount : 0) : DoneError, 0xC3, Math.Max(n, 0));
 			}
@@ -517,10 +520,12 @@ namespace SqlServer
 				}
 				if (proc == "#10" || proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
 				{
+					aliases = Translator.Aliases(ps.Count > 0 ? ps[0].value as string ?? "" : "");
 					ExecuteSql(ps);
 				}
 				else
 				{
+					aliases = new Dictionary<string, string>();
 					Procedure(proc, ps);
 				}
 			}

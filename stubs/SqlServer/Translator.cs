@@ -1,4 +1,5 @@
 // SQL Server stand-in: token-level rewrite of the T-SQL constructs the code uses into PostgreSQL
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -15,6 +16,10 @@ namespace SqlServer
 			public string Up => Kind == K.Ident ? Text.ToUpperInvariant() : null;
 			public Tok(K kind, string text) { Kind = kind; Text = text; }
 		}
+
+		// @@VERSION in SQL Server's shape: product and version on line 1, edition and the OS the stand-in runs on on line 4
+		static readonly string VersionText = "('SQL Server stand-in - 13.0.4001.0 on ' || version() || '\n\tstand-in of stubs/SqlServer\n\tT-SQL run on PostgreSQL\n\tStand-in Edition on "
+			+ RuntimeInformation.OSDescription.Replace("'", "''") + " <" + RuntimeInformation.OSArchitecture + ">\n')";
 
 		static readonly Dictionary<string, string> TypeWords = new Dictionary<string, string>
 		{
@@ -169,6 +174,32 @@ namespace SqlServer
 			return false;
 		}
 
+		// the aliases as written (AS Name, AS [Name]) by their lower-case form, which PostgreSQL gives the columns; the types of CAST and CONVERT are no aliases
+		public static Dictionary<string, string> Aliases(string sql)
+		{
+			var t = Tokenize(sql);
+			var r = new Dictionary<string, string>();
+			var casts = new Stack<bool>();
+			for (int i = 0; i < t.Count; i++)
+			{
+				int n = Next(t, i);
+				if (Is(t, i, "("))
+				{
+					casts.Push(Prev(t, i) >= 0 && (t[Prev(t, i)].Up == "CAST" || t[Prev(t, i)].Up == "CONVERT"));
+				}
+				else if (Is(t, i, ")") && casts.Count > 0)
+				{
+					casts.Pop();
+				}
+				else if (Is(t, i, "AS") && !(casts.Count > 0 && casts.Peek()) && n < t.Count && (t[n].Kind == K.Ident || (t[n].Kind == K.Bracket && t[n].Text[0] == '[')))
+				{
+					var name = t[n].Kind == K.Bracket ? t[n].Text[1..^1].Replace("]]", "]") : t[n].Text;
+					r[name.ToLowerInvariant()] = name;
+				}
+			}
+			return r;
+		}
+
 		// paramText: the PostgreSQL text standing for a parameter (or null when the name is no parameter); tvpTypes: TVP parameters and their table types
 		public static string Translate(string sql, Func<string, bool, string> paramText, Dictionary<string, string> tvpTypes)
 		{
@@ -291,7 +322,7 @@ namespace SqlServer
 				if (k.Kind == K.Var)
 				{
 					var lower = k.Text.ToLowerInvariant();
-					if (lower == "@@version") o.Add(new Tok(K.Ident, "version()"));
+					if (lower == "@@version") o.Add(new Tok(K.Ident, VersionText));
 					else if (lower == "@@identity") o.Add(new Tok(K.Ident, "lastval()"));
 					else if (lower == "@@rowcount" && block) o.Add(new Tok(K.Ident, "_rc"));
 					else if (paramText(lower, block) is string p) o.Add(new Tok(K.Ident, tvpTypes.TryGetValue(lower, out var tt) ? $"unnest(CAST({p} AS {tt}[]))" : p));

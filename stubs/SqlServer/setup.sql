@@ -62,6 +62,15 @@ create or replace function dbo.tsql_bit_eq(boolean, int) returns boolean languag
 do $$ begin
 	create operator dbo.= (leftarg = boolean, rightarg = int, function = dbo.tsql_bit_eq);
 exception when duplicate_function or duplicate_object then null; end $$;
+-- LIKE as SQL Server's default collation compares: without regard to case, and an int column as text
+create or replace function dbo.tsql_like(text, text) returns boolean language sql immutable as $$ select $1 ilike $2 $$;
+create or replace function dbo.tsql_int_like(integer, text) returns boolean language sql immutable as $$ select $1::text ilike $2 $$;
+do $$ begin
+	create operator dbo.~~ (leftarg = text, rightarg = text, function = dbo.tsql_like);
+exception when duplicate_function or duplicate_object then null; end $$;
+do $$ begin
+	create operator dbo.~~ (leftarg = integer, rightarg = text, function = dbo.tsql_int_like);
+exception when duplicate_function or duplicate_object then null; end $$;
 -- COUNT is int in SQL Server: the stand-in's sessions put dbo before pg_catalog
 create or replace function dbo.tsql_count_final(bigint) returns int language sql immutable strict as $$ select $1::int $$;
 do $$ begin

@@ -25,10 +25,10 @@ namespace SOSTAT.Services.Tests
 			return new SOSTAT.Entities.Model.Infrastructure { BenutzerId = 1, SozialleistungstraegerId = 7, ProgramVersion = "3.0", DatabaseVersion = "3.00.00", SedexAsyncHome = Guid.NewGuid().ToString() };
 		}
 
-		static int LoginRows(string sedexHome)
+		static int LoginRows(string sedexHome, string condition = "")
 		{
 			int? count = 0;
-			CDbHelper.ExecuteScalar(Db.Factory(), "SELECT COUNT(*) FROM login WHERE sedex_async_home = " + CDbHelper.ToSqlString(Db.Factory(), sedexHome), ref count);
+			CDbHelper.ExecuteScalar(Db.Factory(), "SELECT COUNT(*) FROM login WHERE sedex_async_home = " + CDbHelper.ToSqlString(Db.Factory(), sedexHome) + condition, ref count);
 			return count.Value;
 		}
 
@@ -48,7 +48,7 @@ namespace SOSTAT.Services.Tests
 			string answer = new AutoupdateService(Service).CheckInfrastrukturDataAsync(environment, Db.Factory()).Result;
 
 			Assert.StartsWith("OK ", answer);
-			Assert.Equal(1, LoginRows(environment.SedexAsyncHome));
+			Assert.Equal(1, LoginRows(environment.SedexAsyncHome, " AND server_os <> ''"));
 			Assert.False(string.IsNullOrEmpty(environment.SqlServerVersion));
 
 			var again = NewEnvironment();

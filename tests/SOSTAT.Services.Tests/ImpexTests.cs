@@ -189,6 +189,7 @@ namespace SOSTAT.Services.Tests
 			Empty();
 			SaveDossier(2024);
 			ShDossierEx open = SaveDossier(2024, 0, false);
+			Assert.True(SOSTAT.Services.Repository.BoSystemInfo.InsertLoginData(new SOSTAT.Entities.Model.Infrastructure { BenutzerId = 1, SozialleistungstraegerId = 7, SedexAsyncHome = Guid.NewGuid().ToString() }, F));
 
 			IExport export = Export(2024);
 
@@ -205,6 +206,9 @@ namespace SOSTAT.Services.Tests
 			XmlDocument bfs = new XmlDocument();
 			bfs.Load(m_dir + "open/extension_bfs.xml");
 			Assert.Equal(open.Dossiernummer.ToString(), bfs.SelectSingleNode("//dossier/dossiernummer").InnerText);
+			XmlDocument infrastruktur = new XmlDocument();
+			infrastruktur.Load(m_dir + "open/infrastruktur.xml");
+			Assert.Equal("1", infrastruktur.SelectSingleNode("//Anmeldung/SostatUser").InnerText);
 			Assert.True(File.Exists(m_dir + "out/NichtExportierteDossiers.xls") && File.Exists(m_dir + "out/Plausi.xls"));
 		}
 

@@ -181,9 +181,9 @@ namespace SOSTAT.Services.Tests
 				"DELETE FROM v_sh_zustaendigkeit WHERE sozialleistungstraeger_id = 910001; INSERT INTO v_sh_zustaendigkeit (gemeinde_id, sozialleistungstraeger_id) VALUES (9101, 910001)");
 
 			Assert.Equal(new[] { "9101|9101: Ledig", "9102|>> 9102: Alt" }, Own(ComboBoxQueryHelper.GetCodetableQuery("v_zivilstand", CDbDialog.DbOperation.DbUpdate, new CDbValueInt32("x", 9102), true, Db.Factory(), German)));
-			Assert.Equal(new[] { "9998|Prüfdorf ZZ|9102" }, Rows(SqlStatements.GetPlz2SelectCommand("Prüfdorf", 2020, German, Db.Factory())));
+			Assert.Equal(new[] { "9998|Prüfdorf ZZ|9102" }, Rows(SqlStatements.GetPlz2SelectCommand("prüfdorf", 2020, German, Db.Factory())));
 			Assert.Equal(new[] { "-1|Unbekannt|-1" }, Rows(SqlStatements.GetPlz2SelectCommand("Unbek", 2020, German, Db.Factory())));
-			Assert.Equal(new[] { "910001|Testamt|ZZ" }, Rows(SqlStatements.GetInstitutionSelectCommand("Testamt", Db.Factory(), 2020)));
+			Assert.Equal(new[] { "910001|Testamt|ZZ" }, Rows(SqlStatements.GetInstitutionSelectCommand("testamt", Db.Factory(), 2020)));
 			Assert.Contains("9101.910001|>> 9101.910001: Testgemeinde/Testamt", Rows(ComboBoxQueryHelper.GetZustaendigkeitQuery(CDbDialog.DbOperation.DbUpdate, new CDbValueInt32("g", 9101), new CDbValueInt32("s", 910001), 2020)));
 			Assert.Equal(new[] { "0|aktuell" }, Rows(ComboBoxQueryHelper.GetVersionQuery(CDbDialog.DbOperation.DbInsert, null, Db.Factory())));
 		}
