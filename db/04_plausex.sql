@@ -18,6 +18,11 @@ insert into v_sedex_step_bez values
 	(1, 3, 1, 'Dossiers werden aufbereitet'), (2, 3, 1, 'Dossiers werden in die sedex-Outbox gelegt'), (3, 3, 1, 'Export ist übermittelt'),
 	(1, 3, 2, 'Préparation des dossiers'), (2, 3, 2, 'Dépôt des dossiers dans l''outbox sedex'), (3, 3, 2, 'Exportation transmise');
 insert into v_sedex_step select distinct sedex_step_id, sedex_step_typ_id, sedex_step_id from v_sedex_step_bez;
+create table v_sedex_option (sedex_option_id integer primary key, sort_reihenfolge integer);
+create table v_sedex_option_bez (sedex_option_id integer, sprache_id integer, bezeichnung varchar(255), primary key (sedex_option_id, sprache_id));
+-- the transfers the sedex settings offer: synchronous through the web service (1), asynchronous through the adapter's folders (2)
+insert into v_sedex_option values (1, 1), (2, 2);
+insert into v_sedex_option_bez values (1, 1, 'Synchron (Webservice)'), (2, 1, 'Asynchron (sedex-Adapter)'), (1, 2, 'Synchrone (service web)'), (2, 2, 'Asynchrone (adaptateur sedex)');
 -- sedex receipt status codes
 insert into v_sedex_transport_error_bez values
 	(200, 1, 'Ungültiger Umschlag'), (201, 1, 'Doppelte Nachrichten-ID'), (202, 1, 'Keine Nutzdaten gefunden'), (300, 1, 'Unbekannter Absender'), (301, 1, 'Unbekannter Empfänger'), (310, 1, 'Absender nicht berechtigt'), (400, 1, 'Netzwerkfehler'), (500, 1, 'Interner Fehler'),

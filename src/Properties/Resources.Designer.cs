@@ -882,7 +882,7 @@ namespace SOSTAT.Services.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Überprüfen Sie die Verbindung im Verzeichnis outbox auf Details  {0}.
+        ///   Looks up a localized string similar to Die Datei [data] vom [Datum] [Zeit] liegt noch im Verzeichnis outbox [Pfad zur Outbox]. Überprüfen Sie die Verbindung des sedex-Adapters (sedex-ID [sedex-ID]) und den Umschlag [envelope] auf Details..
         /// </summary>
         internal static string IDS_SEDEX_OUTBOX_CHECK_DE {
             get {
@@ -891,7 +891,7 @@ namespace SOSTAT.Services.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Vérifiez dans le répertoire de connection exit pour les details {0}.
+        ///   Looks up a localized string similar to Le fichier [data] du [Datum] [Zeit] est encore dans le répertoire outbox [Pfad zur Outbox]. Vérifiez la connexion de l&apos;adaptateur sedex (ID sedex [sedex-ID]) et l&apos;enveloppe [envelope] pour les details..
         /// </summary>
         internal static string IDS_SEDEX_OUTBOX_CHECK_FR {
             get {

@@ -191,7 +191,9 @@ namespace SOSTAT.Services.Tests
 				return Task.FromResult(shown.Count);
 			});
 			Assert.Equal(1, check());
-			Assert.StartsWith(Resources.IDS_SEDEX_OUTBOX_CHECK_DE, shown[0]);
+			Assert.Contains(" " + new SedexRepository(f).GetLastOutboxFile() + " ", shown[0]);
+			Assert.Contains(" " + s.Async.Outbox + ".", shown[0]);
+			Assert.DoesNotContain("[", shown[0]);
 
 			Array.ForEach(Directory.GetFiles(s.Async.Outbox), File.Delete);
 			Assert.Equal(1, check());

@@ -145,6 +145,12 @@ namespace SOSTAT.Services.Tests
 		}
 
 		[Fact]
+		public void TheSettingsOfferTheSynchronousAndTheAsynchronousTransfer()
+		{
+			Assert.Equal(new[] { "Synchrone (service web)", "Asynchrone (adaptateur sedex)" }, new SOSTAT.Services.Repository.SedexRepository(f).GetSedexOptionBez(2).Values);
+		}
+
+		[Fact]
 		public void TheConnectionTestPassesAgainstTheProxyAndReportsItWhenDown()
 		{
 			PlausexCentralSynchronTest test = new PlausexCentralSynchronTest(Settings());

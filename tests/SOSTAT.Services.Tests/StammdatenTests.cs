@@ -3,13 +3,19 @@ using System.ComponentModel;
 using System.Threading;
 using Concevis.Data.Common;
 using SOSTAT.Services.Properties;
+using SOSTAT.Services.SedexUPI;
 using SOSTAT.Services.Stammdaten;
 using SOSTAT.Services.Stammdaten.WebService;
+using SOSTAT.Services.UPI;
+using UPIQuery.Entities;
+using UPIQuery.UPIQueryService;
 using Xunit;
 
 namespace SOSTAT.Services.Tests
 {
 	// Master-data synchronisation against the hosts stand-in's web service; its data sets are the folders of stubs/Hosts/data/stammdaten/.
+	// In the collection of the sedex tests: one of them takes a UPI person through the sedex adapter stand-in.
+	[Collection("Settings")]
 	public class StammdatenTests
 	{
 		const string Url = "http://127.0.0.1:18080/stammdatenwebservice/v3/data/assessment/";
@@ -118,6 +124,17 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal("Sesso della persona richiedente.", Q("SELECT help_text FROM str_help_text WHERE help_id = 57 AND sprache_id = 3"));
 			Assert.Equal("Richiedente 31", Q("SELECT bezeichnung + ' ' + CONVERT(VARCHAR(5), help_id) FROM str_sektion_bez WHERE sektion_id = 3 AND sprache_id = 3"));
 			Assert.Equal("1 0", Q("SELECT CONVERT(VARCHAR(1), b_aktiv_ant) + ' ' + CONVERT(VARCHAR(1), b_aktiv_flustat_ant) FROM v_aufenthaltsstatus WHERE aufenthaltsstatus_id = 1"));
+		}
+
+		[Fact]
+		public void AUpiPersonTakenIntoAnApplicantAfterTheSyncGetsItsCountries()
+		{
+			Sync("ws");
+			var r = (getInfoPersonResponseType)Ui.Run(() => new SedexUpiService(UpiSedexTests.Settings(), 1, Db.Factory()).ExecuteUpiQueryGetInfoPerson("7563456789012"));
+			var dossier = new ShDossierEx { Jahr = 2024 };
+			new UPIToSostatAntragsteller(dossier, new UPIInfoPerson(r), new CDbValueInt32("sprache_id", 1), Db.Factory()).ApplyValues();
+			Assert.Equal(8218, dossier.Antragsteller.NationalitaetLandId);
+			Assert.Equal(8218, dossier.Antragsteller.GeburtsortLandId);
 		}
 
 		[Fact]

@@ -32,7 +32,7 @@ namespace SOSTAT.Services.Tests
 			public string PlaceOfBirth { get; set; }
 		}
 
-		static SedexSettings Settings(string sSenderId = "T6-123456-1", string sOutbox = null, int nTimeout = 30)
+		internal static SedexSettings Settings(string sSenderId = "T6-123456-1", string sOutbox = null, int nTimeout = 30)
 		{
 			SedexSettings s = new SedexSettings();
 			s.Common.SenderId = sSenderId;
