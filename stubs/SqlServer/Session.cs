@@ -19,8 +19,6 @@ namespace SqlServer
 		NpgsqlTransaction tx;
 		long txId;
 		string bulkTable;
-		// the aliases of the request being run, as written: PostgreSQL gives them in lower case
-		Dictionary<string, string> aliases = new Dictionary<string, string>();
 		TdsWriter w = new TdsWriter();
 
 		public Session(TcpClient client, string pgConnectionString)
@@ -318,11 +316,11 @@ namespace SqlServer
 			return rows;
 		}
 
-		// one result set: COLMETADATA, ROWs, DONE(INPROC) with the row count
-		void Result(NpgsqlDataReader rd, int doneToken, int[] flags = null)
+		// one result set: COLMETADATA, ROWs, DONE(INPROC) with the row count; aliases: the request's aliases as written, as PostgreSQL gives them in lower case
+		void Result(NpgsqlDataReader rd, int doneToken, int[] flags = null, Dictionary<string, string> aliases = null)
 		{
 			var rows = ReadRows(rd);
-			var cols = Enumerable.Range(0, rd.FieldCount).Select(i => (PgType(rd, i, rows), rd.GetName(i) == "?column?" ? "" : aliases.TryGetValue(rd.GetName(i), out var a) ? a : rd.GetName(i), flags?[i] ?? 0x09)).ToList();
+			var cols = Enumerable.Range(0, rd.FieldCount).Select(i => (PgType(rd, i, rows), rd.GetName(i) == "?column?" ? "" : aliases != null && aliases.TryGetValue(rd.GetName(i), out var a) ? a : rd.GetName(i), flags?[i] ?? 0x09)).ToList();
 			// the client reads a NOT NULL column of a nullable type as its fixed-length type (only the bulk copy's empty result has such columns)
 			foreach (var c in cols.Where(c => (c.Item3 & 1) == 0))
 			{
@@ -356,8 +354,8 @@ namespace SqlServer
 			}
 			else
 			{
-				aliases = Translator.Aliases(sql);
-				bool ok = Exec(Translator.Translate(sql, (_, _) => null, new Dictionary<string, string>()), new List<NpgsqlParameter>(), rd => Result(rd, 0xFD), out long n);
+				var aliases = Translator.Aliases(sql);
+				bool ok = Exec(Translator.Translate(sql, (_, _) => null, new Dictionary<string, string>()), new List<NpgsqlParameter>(), rd => Result(rd, 0xFD, aliases: aliases), out long n);
 				w.Done(0xFD, ok ? (n >= 0 ? DoneCount : 0) : DoneError, 0xC3, Math.Max(n, 0));
 			}
 		}
@@ -520,12 +518,10 @@ namespace SqlServer
 				}
 				if (proc == "#10" || proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
 				{
-					aliases = Translator.Aliases(ps.Count > 0 ? ps[0].value as string ?? "" : "");
 					ExecuteSql(ps);
 				}
 				else
 				{
-					aliases = new Dictionary<string, string>();
 					Procedure(proc, ps);
 				}
 			}
@@ -552,12 +548,14 @@ namespace SqlServer
 				var p = pgPs.FirstOrDefault(x => "@" + x.ParameterName == name);
 				return p == null ? null : block ? Literal(p) : name;
 			}
-			var sql = Translator.Translate(ps.Count > 0 ? ps[0].value as string ?? "" : "", ParamText, tvps);
+			var text = ps.Count > 0 ? ps[0].value as string ?? "" : "";
+			var aliases = Translator.Aliases(text);
+			var sql = Translator.Translate(text, ParamText, tvps);
 			if (sql.StartsWith("DO ", StringComparison.Ordinal))
 			{
 				pgPs.Clear();
 			}
-			bool ok = Exec(sql, pgPs, rd => Result(rd, 0xFF), out long n);
+			bool ok = Exec(sql, pgPs, rd => Result(rd, 0xFF, aliases: aliases), out long n);
 			w.Done(0xFF, ok ? (n >= 0 ? DoneCount : 0) : DoneError, 0xC3, Math.Max(n, 0));
 			w.U8(0x79);
 			w.I32(0);

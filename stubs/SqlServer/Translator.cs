@@ -182,10 +182,10 @@ namespace SqlServer
 			var casts = new Stack<bool>();
 			for (int i = 0; i < t.Count; i++)
 			{
-				int n = Next(t, i);
+				int n = Next(t, i), before = Prev(t, i);
 				if (Is(t, i, "("))
 				{
-					casts.Push(Prev(t, i) >= 0 && (t[Prev(t, i)].Up == "CAST" || t[Prev(t, i)].Up == "CONVERT"));
+					casts.Push(before >= 0 && (t[before].Up == "CAST" || t[before].Up == "CONVERT"));
 				}
 				else if (Is(t, i, ")") && casts.Count > 0)
 				{
