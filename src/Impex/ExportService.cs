@@ -212,7 +212,7 @@ namespace SOSTAT.Services.Impex
 			m_sExportFileName = Path.GetFileName(m_sFilePath);
 
 			// Sektion: User
-			m_sExportPath = sExportFilePath == null ? SOSTATRegistryService.GetValue(m_sUserConfigKeyName + "\\user", "ExportPath") : Path.GetFullPath(sExportFilePath);
+			m_sExportPath = sExportFilePath == null ? SOSTATRegistryService.GetValue(m_sUserConfigKeyName + "\\user", "ExportPath") : Path.GetDirectoryName(Path.GetFullPath(sExportFilePath)) + "\\";
 			// Creates the export folder so that the temporary zip and the intermediate XML files
 			// can be written there.
 			if (!Directory.Exists(m_sExportPath))
@@ -232,6 +232,7 @@ namespace SOSTAT.Services.Impex
 			}
 
 			m_objZip = new ZipFile();
+			m_nZipFileCount = 0;
 			// Path.GetTempFileName creates an empty file in the system temp folder, but only its
 			// unique name is used here. The temporary zip lives in the export folder.
 			m_sTempZipFile = m_sExportPath + Path.GetFileName(Path.GetTempFileName()) + ".zip";
@@ -284,6 +285,7 @@ namespace SOSTAT.Services.Impex
 			}
 
 			m_objZip = new ZipFile();
+			m_nZipFileCount = 0;
 			m_sTempZipFile = m_sBackupPath + Path.GetFileName(Path.GetTempFileName()) + ".zip";
 			domNodeList = LoadBackupSpecification();
 			m_sGeneratedExportFileName = m_sBackupDirectory + m_sBackupFileName;
