@@ -1943,14 +1943,14 @@ namespace SOSTAT.Services.Impex
             && rs.Tables[0].Rows.Count > 0)
             {
                 int i = 0;
-                // The RowFilter affects only the DefaultView. The loop indexes Rows directly, so
-                // it goes through every row of the table, whatever the filter is. Delete only
-                // marks a row as Deleted, and Rows.Count stays the same, so the index moves
-                // forward by one each time.
+                // The RowFilter affects only the DefaultView, so the rows matching it are taken
+                // with Select and only those are deleted. The array keeps its length, so the
+                // index moves forward by one each time.
                 rs.Tables[0].DefaultView.RowFilter = "betrag < 0";
-                while (i < rs.Tables[0].Rows.Count)
+                DataRow[] oNegativeRows = rs.Tables[0].Select(rs.Tables[0].DefaultView.RowFilter);
+                while (i < oNegativeRows.Length)
                 {
-                    rs.Tables[0].Rows[i].Delete();
+                    oNegativeRows[i].Delete();
                     i++;
                     Application.DoEvents();
                 }
@@ -3032,6 +3032,7 @@ namespace SOSTAT.Services.Impex
                 rsTable = new DataSet();
 
                 sSQL = "SELECT * FROM [login] WHERE YEAR(login_dat) < " + (Convert.ToInt32(DateTime.Now.Year) - 2).ToString() + " ";
+                this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
 
                 SqlCommand cmdSelect = new SqlCommand();
                 cmdSelect.Connection = new SqlConnection(this.DbObjectFactory.ConnectionString);
@@ -3131,6 +3132,7 @@ namespace SOSTAT.Services.Impex
                 rsTable = new DataSet();
 
                 sSQL = "SELECT * FROM autoupdate_log WHERE YEAR(timestamp) < " + (Convert.ToInt32(DateTime.Now.Year) - 2).ToString() + " ";
+                this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
 
                 SqlCommand cmdSelect = new SqlCommand();
                 cmdSelect.Connection = new SqlConnection(this.DbObjectFactory.ConnectionString);
@@ -3219,6 +3221,7 @@ namespace SOSTAT.Services.Impex
                 rsTable = new DataSet();
 
                 sSQL = "SELECT * FROM [plausex_aufruf] WHERE YEAR(ISNULL(mut_dat,ins_dat)) < " + (Convert.ToInt32(DateTime.Now.Year) - 2).ToString() + " ";
+                this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
 
                 SqlCommand cmdSelect = new SqlCommand();
                 cmdSelect.Connection = new SqlConnection(this.DbObjectFactory.ConnectionString);
@@ -3260,6 +3263,20 @@ namespace SOSTAT.Services.Impex
 		public int CountAnfangszustaendeOhneStichtag()
         {
             return 0;
+        }
+
+        /// <summary>
+        /// Executes the given DELETE statement against the database.
+        /// </summary>
+        /// <param name="sSQL">The DELETE statement.</param>
+        private void ExecuteDeleteCommand(string sSQL)
+        {
+            using (SqlConnection oConnection = new SqlConnection(this.DbObjectFactory.ConnectionString))
+            using (SqlCommand cmdDelete = new SqlCommand(sSQL, oConnection))
+            {
+                oConnection.Open();
+                cmdDelete.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -3363,7 +3380,8 @@ namespace SOSTAT.Services.Impex
                     + " ON da.sh_dossier_id = d.sh_dossier_id AND da.version = d.version INNER JOIN"
                     + " adresse a ON a.adresse_id = da.adresse_id AND a.adressgruppe_id = 1"
                      + " LEFT OUTER JOIN antragsteller a2 ON a2.sh_dossier_id = d.sh_dossier_id" + " AND a2.version = d.version" 
-                    + " WHERE a2.sh_dossier_id IS NULL AND a2.version IS NULL AND ((d.version = 0) OR (d.version = d.jahr)) ";
+                    + " WHERE a2.sh_dossier_id IS NULL AND a2.version IS NULL AND ((d.version = 0) OR (d.version = d.jahr)) "
+                    + "AND (d.jahr = " + Convert.ToString(this.m_Transformation.nYear) + ") ";
 
                 if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
                 {

@@ -190,6 +190,7 @@ namespace SOSTAT.Services.Tests
 			SaveDossier(2024);
 			ShDossierEx open = SaveDossier(2024, 0, false);
 			Assert.True(SOSTAT.Services.Repository.BoSystemInfo.InsertLoginData(new SOSTAT.Entities.Model.Infrastructure { BenutzerId = 1, SozialleistungstraegerId = 7, SedexAsyncHome = Guid.NewGuid().ToString() }, F));
+			Sql("INSERT INTO login (user_id, login_dat) VALUES (1, '2020-01-01'); INSERT INTO autoupdate_log (timestamp, sltr_id) VALUES ('2020-01-01', 7)");
 
 			IExport export = Export(2024);
 
@@ -210,6 +211,10 @@ namespace SOSTAT.Services.Tests
 			infrastruktur.Load(m_dir + "open/infrastruktur.xml");
 			Assert.Equal("1", infrastruktur.SelectSingleNode("//Anmeldung/SostatUser").InnerText);
 			Assert.True(File.Exists(m_dir + "out/NichtExportierteDossiers.xls") && File.Exists(m_dir + "out/Plausi.xls"));
+			// the logins and update entries older than two years are deleted once exported
+			int? old = null;
+			Assert.True(CDbHelper.ExecuteScalar(F, "SELECT (SELECT COUNT(*) FROM login WHERE login_dat < '2021-01-01') + (SELECT COUNT(*) FROM autoupdate_log WHERE timestamp < '2021-01-01')", ref old));
+			Assert.Equal(0, old);
 		}
 
 		[Fact]
@@ -241,6 +246,21 @@ namespace SOSTAT.Services.Tests
 			var rows = XDocument.Load(file).Descendants("z_row").ToList();
 			Assert.Equal(new[] { a + "/2024/0", a + "/132024/1", b + "/132024/1" }, rows.Select(r => r.Attribute("sh_dossier_id").Value + "/" + r.Attribute("version").Value + "/" + r.Attribute("b_neubezuegerrecord").Value).OrderBy(r => r.Length).ThenBy(r => r));
 			Assert.All(rows, r => Assert.Equal("1|1|2024", r.Attribute("anz_personen_hh").Value + "|" + r.Attribute("sh_leistungstyp_id").Value + "|" + r.Attribute("jahr").Value));
+		}
+
+		// The expenses of the Stichtag go out but for those with a negative amount.
+		[Fact]
+		public void ExportLeavesOutTheExpensesWithANegativeAmount()
+		{
+			Empty();
+			int a = SaveDossier(2024).ShDossierId;
+			Sql("DELETE FROM sh_ausgabe; INSERT INTO sh_ausgabe (sh_dossier_id, version, ausgabeart_id, betrag) VALUES (" + a + ", 132024, 1, 10), (" + a + ", 132024, 2, 20), (" + a + ", 132024, 3, -1)");
+			string file = m_dir + "sh_ausgabe.xml";
+			Transformation t = new Transformation { ExportType = Transformation.eExportTyp.eExport, ExportYear = 2024, SozialleistungstraegerId = -1, DbObjectFactory = F, XMLFile = file };
+
+			t.DoExportTrans("SELECT * FROM sh_ausgabe ORDER BY ausgabeart_id");
+
+			Assert.Equal(new[] { "10", "20" }, XDocument.Load(file).Descendants("z_row").Select(r => r.Attribute("betrag").Value).OrderBy(b => b));
 		}
 
 		// Equal dossiers are skipped; a dossier whose version 0 changed comes in as a new dossier with its parts under the new id.
