@@ -71,6 +71,10 @@ namespace SOSTAT.Services.Impex
             {
                 nGGDERecNr = 0;
             }
+            else
+            {
+                if (nGGDERecNr == null) nGGDERecNr = 0;
+            }
             return (int)nGGDERecNr;
         }
 
