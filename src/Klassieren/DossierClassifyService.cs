@@ -153,6 +153,7 @@ namespace SOSTAT.Services.Klassieren
 					dbConnection.Close();
 					m_dbTransaction = null;
 				}
+				bRetVal = false;
 				CTrace.TraceException(exc.StackTrace, exc.Message, "");
 			}
 			return bRetVal;
@@ -213,6 +214,7 @@ namespace SOSTAT.Services.Klassieren
 						dbConnection.Close();
 						m_dbTransaction = null;
 					}
+					return false;
 				}
 			}
 			catch (Exception exc)
@@ -224,6 +226,7 @@ namespace SOSTAT.Services.Klassieren
 					m_dbTransaction = null;
 				}
 				CTrace.TraceException(exc.StackTrace, exc.Message, "");
+				return false;
 			}
 			return true;
 		}
@@ -283,6 +286,7 @@ namespace SOSTAT.Services.Klassieren
 					dbConnection.Close();
 					m_dbTransaction = null;
 				}
+				bRetVal = false;
 				CTrace.TraceException(exc.StackTrace, exc.Message, "");
 			}
 
