@@ -164,9 +164,9 @@ namespace SOSTAT.Services.PlausexCentral
 						i++;
 					}
 				}
-				// After the last timeout, i is RetryLimit + 1, so this holds whenever retries were
-				// configured.
-				if (i >= m_sedexSettings.Common.RetryLimit && m_sedexSettings.Common.RetryLimit > 0)
+				// After the last timeout, i is RetryLimit + 1, so this holds whenever the loop
+				// ends without returning.
+				if (i >= m_sedexSettings.Common.RetryLimit)
 				{
 					ErrorMessage = ErrorMessage = Properties.Resources.IDS_SEDEX_RETRY_LIMIT_REACHED;
 					e.Result = false;
