@@ -78,7 +78,7 @@ namespace SOSTAT.Services.PlausexCentral
 			{
 				Result = eResult.DIALOG_CANCELLED;
 			}
-			else if ((!(bool)e.Result) )
+			else if (e.Error != null || (!(bool)e.Result) )
 			{
 				Result = eResult.FAILED;
 				if (!string.IsNullOrEmpty(m_worker.ErrorMessage))
