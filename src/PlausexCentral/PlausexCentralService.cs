@@ -390,7 +390,7 @@ namespace SOSTAT.Services.PlausexCentral
                 // The loop climbs from the failing node's parent towards the root until it reaches
                 // an element that carries a dossiernummer attribute. That element identifies the
                 // dossier the error belongs to.
-                while (!bFound)
+                while (!bFound && aa != null)
                 {
                     xa = aa.Where(a => a.Name.LocalName.Contains("dossiernummer")).FirstOrDefault();
                     if (xa != null)
