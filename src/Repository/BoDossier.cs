@@ -655,6 +655,7 @@ namespace SOSTAT.Services.Repository
         {
             int checkValue = 0;
             using (System.Data.SqlClient.SqlCommand cmd1 = (System.Data.SqlClient.SqlCommand)dbObjectFactory.CreateCommand("dbo.sp_set_new_identity_dossiernummer"))
+            using (cmd1.Connection)
             {
                 cmd1.Connection.Open();
                 cmd1.CommandType = CommandType.StoredProcedure;
@@ -693,6 +694,7 @@ namespace SOSTAT.Services.Repository
         {
             List<ShDossierEx> lResult = new List<ShDossierEx>();
             using (DbCommand cmd = dbObjectFactory.CreateCommand(sSelectCommand))
+            using (cmd.Connection)
             {
                 cmd.Connection.Open();
                 using (DbDataReader dr = cmd.ExecuteReader())
