@@ -31,8 +31,8 @@ namespace SOSTAT.Services.Repository
         {
             string sApplicableSections = "";
 
-            // The cache is created before loading. If the query fails, the empty or partial
-            // dictionary stays cached and is never reloaded. The static field is not synchronized.
+            // The cache is created before loading. If the query fails, the dictionary is
+            // discarded and loaded again on the next call. The static field is not synchronized.
             if (m_inactiveSectionsList == null)
             {
                 m_inactiveSectionsList = new Dictionary<int, string>();
@@ -51,18 +51,19 @@ namespace SOSTAT.Services.Repository
                         int nShleistungsartId = dbDataReader.GetInt32(0);
                         string sInactiveSections = dbDataReader.GetString(1);
 
-                        // A duplicate id throws, which is traced, and cuts the cache short at that
-                        // row.
+                        // A duplicate id throws, which is traced, and the cache is discarded.
                         m_inactiveSectionsList.Add(nShleistungsartId, sInactiveSections);
                     }
                 }
 
                 catch (DbException ex)
                 {
+                    m_inactiveSectionsList = null;
                     CTrace.TraceException(ex.StackTrace, ex.Message, dbCommand == null ? "" : dbCommand.CommandText);
                 }
                 catch (Exception ex)
                 {
+                    m_inactiveSectionsList = null;
                     CTrace.TraceException(ex.StackTrace, ex.Message, string.Empty);
                 }
 
@@ -76,7 +77,7 @@ namespace SOSTAT.Services.Repository
                 }
             }
 
-            if (m_inactiveSectionsList.ContainsKey(shLeistungsartId))
+            if (m_inactiveSectionsList != null && m_inactiveSectionsList.ContainsKey(shLeistungsartId))
             {
                 sApplicableSections = m_inactiveSectionsList[shLeistungsartId];
             }
@@ -115,10 +116,12 @@ namespace SOSTAT.Services.Repository
 
                 catch (DbException ex)
                 {
+                    m_leistungsfilterList = null;
                     CTrace.TraceException(ex.StackTrace, ex.Message, dbCommand == null ? "" : dbCommand.CommandText);
                 }
                 catch (Exception ex)
                 {
+                    m_leistungsfilterList = null;
                     CTrace.TraceException(ex.StackTrace, ex.Message, string.Empty);
                 }
 
@@ -133,8 +136,8 @@ namespace SOSTAT.Services.Repository
             }
 
             // Returns null for unknown ids or when loading failed. Like the other cache, it is
-            // loaded once and not reloaded.
-            if (m_leistungsfilterList.ContainsKey(shLeistungsartId))
+            // loaded again on the next call after a failed load.
+            if (m_leistungsfilterList != null && m_leistungsfilterList.ContainsKey(shLeistungsartId))
             {
                 nLeistungsfilterId = m_leistungsfilterList[shLeistungsartId];
             }
