@@ -21,15 +21,13 @@ namespace SOSTAT.Services.Repository
         }
 
         /// <summary>
-        /// Static cache shared by all callers. It is filled without a lock, so two threads arriving
-        /// at the same time may both load it.
+        /// Not filled by the lookup below, which loads the list per call for the requested language.
         /// </summary>
         static Dictionary<int, string> s_geschlechtList;
 
         /// <summary>
-        /// Returns an empty string for a null id or an id not in the list. The list is loaded once
-        /// on first use and then cached for the whole process, so later calls with another language
-        /// still get the first language's texts.
+        /// Returns an empty string for a null id or an id not in the list. The list is loaded on
+        /// each call for the given language.
         /// </summary>
         public static string GetGeschlechtBez(int? nGeschlechtId, CDbValueInt32 dbValueSpracheId, CDbObjectFactory dbObjectFactory)
         {
@@ -37,11 +35,10 @@ namespace SOSTAT.Services.Repository
 
             if (nGeschlechtId != null)
             {
-                if (s_geschlechtList == null)
-                    s_geschlechtList = GetGeschlechtList(dbValueSpracheId, dbObjectFactory);
+                Dictionary<int, string> geschlechtList = GetGeschlechtList(dbValueSpracheId, dbObjectFactory);
 
-                if (s_geschlechtList.ContainsKey(nGeschlechtId.Value))
-                    sBezeichnung = s_geschlechtList[nGeschlechtId.Value];
+                if (geschlechtList.ContainsKey(nGeschlechtId.Value))
+                    sBezeichnung = geschlechtList[nGeschlechtId.Value];
             }
 
             return sBezeichnung;
@@ -57,13 +54,12 @@ namespace SOSTAT.Services.Repository
         }
 
         /// <summary>
-        /// Static cache with the same behaviour as the gender list: loaded once, fixed to the
-        /// language of the first call, and filled without a lock.
+        /// Not filled by the lookup below, which loads the list per call for the requested language.
         /// </summary>
         static Dictionary<int, string> s_verwandtschaftsgradList;
 
         /// <summary>
-        /// Returns an empty string for a null id or an id not in the cached list.
+        /// Returns an empty string for a null id or an id not in the list.
         /// </summary>
         public static string GetVerwandtschaftsgradBez(int? nVerwandtschaftsgradId, CDbValueInt32 dbValueSpracheId, CDbObjectFactory dbObjectFactory)
         {
@@ -71,11 +67,10 @@ namespace SOSTAT.Services.Repository
 
             if (nVerwandtschaftsgradId != null)
             {
-                if (s_verwandtschaftsgradList == null)
-                    s_verwandtschaftsgradList = GetVerwandtschaftsgradList(dbValueSpracheId, dbObjectFactory);
+                Dictionary<int, string> verwandtschaftsgradList = GetVerwandtschaftsgradList(dbValueSpracheId, dbObjectFactory);
 
-                if (s_verwandtschaftsgradList.ContainsKey(nVerwandtschaftsgradId.Value))
-                    sBezeichnung = s_verwandtschaftsgradList[nVerwandtschaftsgradId.Value];
+                if (verwandtschaftsgradList.ContainsKey(nVerwandtschaftsgradId.Value))
+                    sBezeichnung = verwandtschaftsgradList[nVerwandtschaftsgradId.Value];
             }
 
             return sBezeichnung;

@@ -87,6 +87,17 @@ namespace SOSTAT.Services.Tests
 			Assert.Equal(99101, dossier.Antragsteller.GeburtsortLandId);
 		}
 
+		// The register's gender is shown in the language of each comparison, French after German.
+		[Fact]
+		public void TheRegisterGenderIsShownInTheLanguageOfEachComparison()
+		{
+			CDbHelper.ExecuteNonQuery(Db.Factory(), "INSERT INTO v_geschlecht_bez (geschlecht_id, sprache_id, bezeichnung) SELECT 2, 2, 'féminin' WHERE NOT EXISTS (SELECT 1 FROM v_geschlecht_bez WHERE geschlecht_id = 2 AND sprache_id = 2)");
+			var dossier = new ShDossierEx { Jahr = 2024 };
+
+			Assert.EndsWith(": weiblich", new UPIToSostatAntragsteller(dossier, UpiPerson(), Deutsch, Db.Factory()).DisplayFieldsUPI[4]);
+			Assert.EndsWith(": féminin", new UPIToSostatAntragsteller(dossier, UpiPerson(), new CDbValueInt32("sprache_id", 2), Db.Factory()).DisplayFieldsUPI[4]);
+		}
+
 		[Fact]
 		public void HouseholdPersonTakesOverTheDateAndKeepsWhatTheRegisterLacks()
 		{
