@@ -284,11 +284,11 @@ namespace SOSTAT.Services.Repository
 			// is thrown.
 			if (plausiResponse.ExportId.Contains("xx"))
 			{
-				sExportDateTime = plausiResponse.ExportId.Substring(plausiResponse.ExportId.IndexOf('x') + 2, plausiResponse.ExportId.Length - 4);   // 'PlausiId-SH-ddMMyyyyHHmmss-GUID' / 'EDE[_HZD-]-{SHD(HZD)ID}-nnn-999-EXPORTx{SHD(HZD)ID}[-ddMMyyyyHHmmss-requestId]'
+				sExportDateTime = plausiResponse.ExportId.Substring(plausiResponse.ExportId.IndexOf('x') + 2);   // 'PlausiId-SH-ddMMyyyyHHmmss-GUID' / 'EDE[_HZD-]-{SHD(HZD)ID}-nnn-999-EXPORTx{SHD(HZD)ID}[-ddMMyyyyHHmmss-requestId]'
 			}
 			else
 			{
-				sExportDateTime = plausiResponse.ExportId.Substring(plausiResponse.ExportId.IndexOf('x') + 1, plausiResponse.ExportId.Length - 3);   // 'PlausiId-SH-ddMMyyyyHHmmss-GUID' / 'EDE-{SHD(HZD)ID}-nnn-999-EXPORTx{SHD(HZD)ID}-ddMMyyyyHHmmss-{boards-request-guid}'
+				sExportDateTime = plausiResponse.ExportId.Substring(plausiResponse.ExportId.IndexOf('x') + 1);   // 'PlausiId-SH-ddMMyyyyHHmmss-GUID' / 'EDE-{SHD(HZD)ID}-nnn-999-EXPORTx{SHD(HZD)ID}-ddMMyyyyHHmmss-{boards-request-guid}'
 			}
 			DateTime exportDateTime = DateTime.Now;
 			if (!DateTime.TryParseExact(sExportDateTime, "ddMMyyyyHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out exportDateTime))
