@@ -125,7 +125,7 @@ namespace SOSTAT.Services.Repository
 			// each, not several; the filter repeats the exclusion of plausi 100000 used for the
 			// deletes.
 			plausis.Plausis.Distinct(new PlausiComparer())
-							.Where(p => p.PlausiNr != "100000")
+							.Where(p => p.PlausiNr != "100000" && !string.IsNullOrEmpty(p.ShFremdId))
 							.Select(p =>
 			{
 				// Neue Zeile für Datatable
