@@ -894,7 +894,7 @@ namespace SOSTAT.Services.Repository
             // '01.07.2020', the 1st of July of the year before. Dossiers with b_bezug_stichtag 2
             // are included only if they have no last payment or one on or after that date. Only
             // version 0 is considered.
-            string sSql = $@"SELECT d.sh_dossier_id, d.version, d.dossiernummer FROM sh_dossier_adresse da JOIN sh_dossier d ON da.sh_dossier_id = d.sh_dossier_id AND da.version = d.version WHERE d.version = 0 
+            string sSql = $@"SELECT DISTINCT d.sh_dossier_id, d.version, d.dossiernummer FROM sh_dossier_adresse da JOIN sh_dossier d ON da.sh_dossier_id = d.sh_dossier_id AND da.version = d.version WHERE d.version = 0 
 									 AND d.sh_dossier_id IN 
 									(SELECT sh_dossier_id FROM sh_dossier
 									WHERE ((b_bezug_stichtag IS NULL) 
