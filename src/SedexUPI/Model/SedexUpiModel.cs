@@ -22,7 +22,7 @@ namespace SOSTAT.Services.SedexUPI.Model
 		public string declarationNumber { get; set; }
 		[XmlElement(IsNullable = true)]
 		public string declarationLocalReference { get; set; }
-		[XmlElement(IsNullable = true)]
+		[XmlElement(IsNullable = false)]
 		public DateTime orderingTimestamp { get; set; }
 	}
 
