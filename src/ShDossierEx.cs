@@ -500,6 +500,10 @@ namespace SOSTAT.Services
                     {
                         bResult = true;
                     }
+                    else
+                    {
+                        bResult = false;
+                    }
                 }
             }
 
@@ -567,6 +571,10 @@ namespace SOSTAT.Services
                         && SaveAntragstellerBedarfJura(dbTransaction))
                     {
                         bResult = true;
+                    }
+                    else
+                    {
+                        bResult = false;
                     }
                 }
             }
