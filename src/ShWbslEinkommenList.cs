@@ -166,12 +166,13 @@ namespace SOSTAT.Services
         /// <returns>Indikator ob etwas im Startzustand war</returns>
         public bool ChangeEinkommen(int[] zuDeaktivierendeEinkommensarten)
         {
-            // Returns true only if at least one entry had flag 1. Every non-null entry ends up
-            // with the flag cleared.
+            // Returns true only if at least one entry had flag 1. Every non-null entry whose type
+            // id is in the given list ends up with the flag cleared.
             bool retVal = false;
             for (int i = 0; i < m_sh_wbsl_einkommensart_ids.Length; i++)
             {
-                if (m_shWbslEinkommen[i] != null)
+                if (m_shWbslEinkommen[i] != null
+                    && Array.IndexOf(zuDeaktivierendeEinkommensarten, m_shWbslEinkommen[i].ShEinkommensartId) >= 0)
                 {
                     if (m_shWbslEinkommen[i].InAbklaerung == 1)
                     {
