@@ -28,7 +28,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
                 ValueConverter.GetValueString(item.value),
                 ValueConverter.GetValueString(item.validity.from),
                 ScopeMapper.GetGmfStatusId(item.validity),
-                ValueConverter.GetValueString(item.labels.FirstOrDefault().label),
+                ValueConverter.GetValueString(item.labels.FirstOrDefault()?.label ?? string.Empty),
                 sCustomValues);
         }
 
@@ -43,7 +43,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
                 m_sTableName,
                 ValueConverter.GetValueString(item.validity.from),
                 ScopeMapper.GetGmfStatusId(item.validity),
-                ValueConverter.GetValueString(item.labels.FirstOrDefault().label),
+                ValueConverter.GetValueString(item.labels.FirstOrDefault()?.label ?? string.Empty),
                 sCustomValues,
                 m_sPrimaryKeyName,
                 ValueConverter.GetValueString(item.value));
