@@ -49,13 +49,13 @@ namespace SOSTAT.Services.Stammdaten.WebService
             else
             {
                 query = string.Format(
-                    " INSERT INTO {0} ({1}, dat_von, dat_bis, gueltig_ab_datum {2}) VALUES({3}, {4}, {5}, {5} {6})",
+                    " INSERT INTO {0} ({1}, dat_von, dat_bis, gueltig_ab_datum {2}) VALUES({3}, {4}, {5}, {4} {6})",
                     m_sTableName,
                     m_sPrimaryKeyName,
                     sCustomColumns,
                     ValueConverter.GetValueString(item.value),
                     ValueConverter.GetValueString(item.validity.from),
-                    ValueConverter.GetValueString(item.validity.from), sCustomValues);
+                    ValueConverter.GetValueString(item.validity.through), sCustomValues);
             }
             return query;
         }
