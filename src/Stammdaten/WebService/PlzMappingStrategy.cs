@@ -20,7 +20,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
         {
             string query = " INSERT INTO {0} ({1}, b_aktiv, gueltig_ab_datum, dat_von ,dat_bis, name_politname_kant {2}) VALUES({3}, {4}, {5}, {5}, {6}, {7} {8})";
 
-            string name = "unknow";
+            string name = "'unknow'";
             if (item.labels.FirstOrDefault() != null)
             {
                 name = ValueConverter.GetValueString(item.labels.FirstOrDefault().label);
@@ -47,7 +47,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
 
             AdditionalDataHelper.GetAdditionalDataUpdateQuery(item.additionaldata, ref sCustomValues, m_CustomFieldMap);
 
-            string name = "unknow";
+            string name = "'unknow'";
             if (item.labels.FirstOrDefault() != null)
             {
                 name = ValueConverter.GetValueString(item.labels.FirstOrDefault().label);
