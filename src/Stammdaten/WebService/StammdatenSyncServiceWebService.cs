@@ -158,7 +158,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
                                 else
                                 {
                                     nPercentageComplete += numberStepsPerEntry * nStepsLeft;
-                                    m_nCreatedFiles = m_CreatedFiles.Count();
+                                    m_nCreatedFiles = m_CreatedFiles.Values.Sum(x => x.Count);
                                 }
 
                                 if (!m_BackgroundWorker.CancellationPending)
@@ -221,6 +221,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
                 {
                     ReportProgress(nPercentageComplete, string.Format(Properties.Resources.IDS_STAMMDATENUPDATE_CLEANUP));
                     DeleteTemporaryFiles();
+                    m_bDownloadComplete = false;
                 }
                 if (bErrorOccured)
                 {
