@@ -17,7 +17,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
         {
             var newValues = new Dictionary<string, string>(m_primaryKeyNameValues);
              
-            newValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault().label));
+            newValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault()?.label ?? string.Empty));
             newValues.Add("gueltig_ab_datum", ValueConverter.GetValueString(item.validity.from));
             newValues.Add("dat_von", ValueConverter.GetValueString(item.validity.from));
             newValues.Add("dat_bis", ValueConverter.GetValueString(item.validity.through));
@@ -32,7 +32,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
         {
             var newValues = new Dictionary<string, string>();
 
-            newValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault().label));
+            newValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault()?.label ?? string.Empty));
             newValues.Add("gueltig_ab_datum", ValueConverter.GetValueString(item.validity.from));
             newValues.Add("dat_von", ValueConverter.GetValueString(item.validity.from));
             newValues.Add("dat_bis", ValueConverter.GetValueString(item.validity.through));
