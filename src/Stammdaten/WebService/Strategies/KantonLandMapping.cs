@@ -31,6 +31,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
             newValues.Add("gueltig_ab_datum", ValueConverter.GetValueString(item.validity.from));
             newValues.Add("dat_von", ValueConverter.GetValueString(item.validity.from));
             newValues.Add("dat_bis", ValueConverter.GetValueString(item.validity.through));
+            newValues.Add("b_aktiv", GetAktiveFlag(item));
             
             AdditionalDataHelper.GetAdditionalDataUpdate(item, ref newValues, m_CustomFieldMap);
 
