@@ -18,7 +18,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
 
             keyValues.Add("gueltig_ab_datum", ValueConverter.GetValueString(item.validity.from));
             keyValues.Add("gmf_status_id", ScopeMapper.GetGmfStatusId(item.validity));
-            keyValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault().label));
+            keyValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault()?.label ?? string.Empty));
 
             AdditionalDataHelper.GetAdditionalDataInsert(item.additionaldata, ref keyValues, m_CustomFieldMap);
 
@@ -31,7 +31,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
 
             keyValues.Add("gueltig_ab_datum", ValueConverter.GetValueString(item.validity.from));
             keyValues.Add("gmf_status_id", ScopeMapper.GetGmfStatusId(item.validity));
-            keyValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault().label));
+            keyValues.Add("name", ValueConverter.GetValueString(item.labels.FirstOrDefault()?.label ?? string.Empty));
 
             AdditionalDataHelper.GetAdditionalDataUpdate(item, ref keyValues, m_CustomFieldMap);
 
@@ -178,7 +178,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
 
         protected override string GetInsertCodeQuery(Item item)
         {
-            string sName = "unknow";
+            string sName = "'unknow'";
 
             Dictionary<string, string> keyValues = new Dictionary<string, string>(m_primaryKeyNameValues);
 
@@ -200,7 +200,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
 
         protected override string GetUpdateCodeQuery(Item item)
         {
-            string sName = "unknow";
+            string sName = "'unknow'";
 
             Dictionary<string, string> keyValues = new Dictionary<string, string>();
 
@@ -209,6 +209,7 @@ namespace SOSTAT.Services.Stammdaten.WebService.Strategies
                 sName = ValueConverter.GetValueString(item.labels.FirstOrDefault().label);
             }      
 
+            keyValues.Add("b_aktiv", GetAktiveFlag(item));
             keyValues.Add("gueltig_ab_datum", ValueConverter.GetValueString(item.validity.from));
             keyValues.Add("dat_von", ValueConverter.GetValueString(item.validity.from));
             keyValues.Add("dat_bis", ValueConverter.GetValueString(item.validity.through));
