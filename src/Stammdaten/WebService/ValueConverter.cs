@@ -10,6 +10,7 @@ namespace SOSTAT.Services.Stammdaten.WebService
         public static string GetValueString(JObject value)
         {
             string sValue = value.GetValue("value").ToString().Replace("'", "''");
+            decimal nNumber = 0;
             if (value.GetValue("type").ToString().Contains("char"))
             {
                 sValue = String.Format("'{0}'", sValue);
@@ -17,6 +18,10 @@ namespace SOSTAT.Services.Stammdaten.WebService
             else if (value.GetValue("type").ToString().Contains("number") && String.IsNullOrWhiteSpace(sValue))
             {
                 sValue = "null";
+            }
+            else if (!value.GetValue("type").ToString().Contains("date") && !decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.InvariantCulture, out nNumber))
+            {
+                sValue = String.Format("'{0}'", sValue);
             }
             else if (value.GetValue("type").ToString().Contains("date"))
             {
