@@ -102,7 +102,7 @@ namespace SOSTAT.Services.UPI
         {
             // Acceptance is checked again because ApplyValues can be called after a refused
             // lookup.
-            if (m_upiPerson.Accepted == true)
+            if (m_upiPerson.Accepted == true && m_upiPerson.ValuesStoredUnderAhvvn != null)
             {
                 SetValue(Properties.Resources.IDS_VERSICHERTENNUMMER, INDEX_VERS_NR);
                 SetValue(Properties.Resources.IDS_NACHNAME, INDEX_NACHNAME);
