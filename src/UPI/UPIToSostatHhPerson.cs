@@ -95,7 +95,7 @@ namespace SOSTAT.Services.UPI
         {
             // Acceptance is checked again so that a refused lookup never changes the household
             // person.
-            if (m_upiPerson.Accepted == true)
+            if (m_upiPerson.Accepted == true && m_upiPerson.ValuesStoredUnderAhvvn != null)
             {
                 SetValue(Properties.Resources.IDS_VERSICHERTENNUMMER, INDEX_VERS_NR);
                 SetValue(Properties.Resources.IDS_NACHNAME, INDEX_NACHNAME);
