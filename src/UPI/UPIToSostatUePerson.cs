@@ -102,7 +102,7 @@ namespace SOSTAT.Services.UPI
         public override void ApplyValues()
         {
             // Nothing is written unless the registry accepted the lookup.
-            if (m_upiPerson.Accepted == true)
+            if (m_upiPerson.Accepted == true && m_upiPerson.ValuesStoredUnderAhvvn != null)
             {
                 SetValue(Properties.Resources.IDS_VERSICHERTENNUMMER, INDEX_VERS_NR);
                 SetValue(Properties.Resources.IDS_NACHNAME, INDEX_NACHNAME);
