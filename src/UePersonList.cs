@@ -154,13 +154,17 @@ namespace SOSTAT.Services
 
                 uePerson.ShLeistungsartId = shLeistungsartId;
 
-                // A failed save does not stop the loop; later persons are still saved and only the
-                // last result is returned.
-                bOK = uePerson.Save(dbObjectFactory, dbTransaction, false);
+                // A failed save does not stop the loop; later persons are still saved, but false is
+                // returned if any save failed.
+                bool bSaved = uePerson.Save(dbObjectFactory, dbTransaction, false);
 
-                if (bOK == true)
+                if (bSaved == true)
                 {
                     uePerson.InsertDependentEntities(dbTransaction);
+                }
+                else
+                {
+                    bOK = false;
                 }
             }
             return bOK;
