@@ -61,7 +61,7 @@ namespace SOSTAT.Services.Utils
             if (bcompiled)
             {
                 // Filter wurde schon einmal compiliert
-                scriptCode = Assembly.LoadFrom(compiledFile);
+                scriptCode = Assembly.Load(File.ReadAllBytes(compiledFile));
 
             }
             else
@@ -123,7 +123,7 @@ namespace SOSTAT.Services.Utils
                     CTrace.TraceWarning(sWarningMsg);
 
                 }
-                scriptCode = results.CompiledAssembly;
+                scriptCode = Assembly.Load(File.ReadAllBytes(results.PathToAssembly));
                 #endregion
             }
             return scriptCode;

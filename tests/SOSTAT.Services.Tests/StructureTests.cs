@@ -80,12 +80,11 @@ namespace SOSTAT.Services.Tests
 
 			var script = EmbeddedScripting.CompileCode("V91.02_filter", DateTime.Now, code);
 
-			Assert.True(File.Exists(script.Location));
-			Assert.EndsWith("filter" + Path.DirectorySeparatorChar + "V91.02_filter.dll", script.Location.Replace('\\', Path.DirectorySeparatorChar));
+			Assert.True(File.Exists(Path.Combine(Path.GetTempPath() + "sostat-structure", "filter", "V91.02_filter.dll")));
 			Assert.True(EmbeddedScripting.RunScript(script, "a", "a"));
 			Assert.False(EmbeddedScripting.RunScript(script, "a", "b"));
 			// a DLL newer than the rule is loaded again instead of compiled
-			Assert.Equal(script.Location, EmbeddedScripting.CompileCode("V91.02_filter", DateTime.Now.AddDays(-1), "not C#").Location);
+			Assert.True(EmbeddedScripting.RunScript(EmbeddedScripting.CompileCode("V91.02_filter", DateTime.Now.AddDays(-1), "not C#"), "a", "a"));
 		}
 
 		static Variable Field(string nr, string rule, CDbTextBox box, int section)
