@@ -289,18 +289,16 @@ namespace SOSTAT.Services
                             }
                         }
 
-                        // Calculated fields become read-only for text and date controls. Nothing
-                        // here resets ReadOnly when the colour later changes.
-                        if ((Color)backColor == cCalculatedColor)
+                        // Calculated fields become read-only for text and date controls. Any
+                        // other colour makes them editable again.
+                        bool bCalculated = (Color)backColor == cCalculatedColor;
+                        if (dbControl is Concevis.Windows.Controls.Db.CDbTextBox)
                         {
-                            if (dbControl is Concevis.Windows.Controls.Db.CDbTextBox)
-                            {
-                                ((Concevis.Windows.Controls.Db.CDbTextBox)dbControl).ReadOnly = true;
-                            }
-                            else if (dbControl is Concevis.Windows.Controls.Db.CDbDateControl)
-                            {
-                                ((Concevis.Windows.Controls.Db.CDbDateControl)dbControl).ReadOnly = true;
-                            }
+                            ((Concevis.Windows.Controls.Db.CDbTextBox)dbControl).ReadOnly = bCalculated;
+                        }
+                        else if (dbControl is Concevis.Windows.Controls.Db.CDbDateControl)
+                        {
+                            ((Concevis.Windows.Controls.Db.CDbDateControl)dbControl).ReadOnly = bCalculated;
                         }
 
                         if (((Control)dbControl).Enabled == true)
