@@ -2473,7 +2473,7 @@ namespace SOSTAT.Services.Impex
                      + " INNER JOIN antragsteller an ON an.sh_dossier_id = d.sh_dossier_id AND an.version = d.version " 
                      + "WHERE (d.b_bezug_stichtag = 2" 
                      + " AND d.dat_letzte_zahlung < convert(datetime,'01.07." 
-                     + (Convert.ToDouble(this.m_Transformation.nYear) - 1).ToString() 
+                     + (this.m_Transformation.nYear - 1).ToString() 
                      + "',104)) " 
                      + "AND ((d.version = 13" + Convert.ToString(this.m_Transformation.nYear) 
                      + ") OR (d.version = 0 AND d.jahr = " + Convert.ToString(this.m_Transformation.nYear)
@@ -2481,7 +2481,7 @@ namespace SOSTAT.Services.Impex
 
                 // The -1 sentinel is compared after conversion to double. Any other id narrows the
                 // count to that institution.
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (d.sozialleistungstraeger_id = " 
                          + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -2535,13 +2535,13 @@ namespace SOSTAT.Services.Impex
                      + " INNER JOIN antragsteller an ON an.sh_dossier_id = d.sh_dossier_id AND an.version = d.version " 
                      + "WHERE (d.b_bezug_stichtag = 2" 
                      + " AND d.dat_letzte_zahlung < convert(datetime,'01.07." 
-                     + (Convert.ToDouble(this.m_Transformation.nYear) - 1).ToString() 
+                     + (this.m_Transformation.nYear - 1).ToString() 
                      + "',104)) " 
                      + "AND ((d.version = 13" + Convert.ToString(this.m_Transformation.nYear) 
                      + ") OR (d.version = 0" 
                      + " AND d.jahr = " + Convert.ToString(this.m_Transformation.nYear) + ")) ";
 
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (d.sozialleistungstraeger_id = " 
                          + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -2603,7 +2603,7 @@ namespace SOSTAT.Services.Impex
                      + "AND (d.dat_erste_auszahlung IS NULL OR datepart(yyyy, d.dat_erste_auszahlung) <> d.jahr) " 
                      + "AND (d.jahr = " + Convert.ToString(this.m_Transformation.nYear) + ") ";
 
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (d.sozialleistungstraeger_id = " 
                         + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -2660,7 +2660,7 @@ namespace SOSTAT.Services.Impex
                      + "AND (d.dat_erste_auszahlung IS NULL OR datepart(yyyy, d.dat_erste_auszahlung) <> d.jahr) " 
                      + "AND (d.jahr = " + Convert.ToString(this.m_Transformation.nYear) + ") ";
 
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (d.sozialleistungstraeger_id = " 
                          + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -2738,7 +2738,7 @@ namespace SOSTAT.Services.Impex
                         + "AND (a_bez.sprache_id IS NULL OR a_bez.sprache_id = " + nLangID + ") " 
                         + "AND jahr = " + Convert.ToString(this.m_Transformation.nYear) + " ";
 
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (sozialleistungstraeger_id = " 
                         + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -2795,7 +2795,7 @@ namespace SOSTAT.Services.Impex
                     + ", [wert] " 
                     + "FROM vw_FehlerhaftBefuellteFelder " 
                     + "WHERE jahr = " + Convert.ToString(this.m_Transformation.nYear) + " ";
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (sozialleistungstraeger_id = " 
                         + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -2843,7 +2843,7 @@ namespace SOSTAT.Services.Impex
                     + "dat_letzte_zahlung, dat_abgeschlossen, gemeinde_id, sozialleistungstraeger_id, sh_leistungsart_id AS sh_leistungstyp_id, jahr " 
                     + "FROM vw_UngueltigeFallbearbeitungsnummern " + "WHERE jahr = " + Convert.ToString(this.m_Transformation.nYear) + " ";
 
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (sozialleistungstraeger_id = " 
                         + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -2945,7 +2945,7 @@ namespace SOSTAT.Services.Impex
                     + "AND (a_bez.sprache_id IS NULL OR a_bez.sprache_id = " + nLanguage + ") " 
                     + "AND (ned.jahr = " + Convert.ToString(this.m_Transformation.nYear) + ") ";
 
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (ned.sozialleistungstraeger_id = " 
                         + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
@@ -3031,7 +3031,7 @@ namespace SOSTAT.Services.Impex
                 DataSet rsTable = null;
                 rsTable = new DataSet();
 
-                sSQL = "SELECT * FROM [login] WHERE YEAR(login_dat) < " + (Convert.ToInt32(DateTime.Now.Year) - 2).ToString() + " ";
+                sSQL = "SELECT * FROM [login] WHERE YEAR(login_dat) < " + (DateTime.Now.Year - 2).ToString() + " ";
                 this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
 
                 SqlCommand cmdSelect = new SqlCommand();
@@ -3131,7 +3131,7 @@ namespace SOSTAT.Services.Impex
                 DataSet rsTable = null;
                 rsTable = new DataSet();
 
-                sSQL = "SELECT * FROM autoupdate_log WHERE YEAR(timestamp) < " + (Convert.ToInt32(DateTime.Now.Year) - 2).ToString() + " ";
+                sSQL = "SELECT * FROM autoupdate_log WHERE YEAR(timestamp) < " + (DateTime.Now.Year - 2).ToString() + " ";
                 this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
 
                 SqlCommand cmdSelect = new SqlCommand();
@@ -3220,7 +3220,7 @@ namespace SOSTAT.Services.Impex
                 DataSet rsTable = null;
                 rsTable = new DataSet();
 
-                sSQL = "SELECT * FROM [plausex_aufruf] WHERE YEAR(ISNULL(mut_dat,ins_dat)) < " + (Convert.ToInt32(DateTime.Now.Year) - 2).ToString() + " ";
+                sSQL = "SELECT * FROM [plausex_aufruf] WHERE YEAR(ISNULL(mut_dat,ins_dat)) < " + (DateTime.Now.Year - 2).ToString() + " ";
                 this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
 
                 SqlCommand cmdSelect = new SqlCommand();
@@ -3383,7 +3383,7 @@ namespace SOSTAT.Services.Impex
                     + " WHERE a2.sh_dossier_id IS NULL AND a2.version IS NULL AND ((d.version = 0) OR (d.version = d.jahr)) "
                     + "AND (d.jahr = " + Convert.ToString(this.m_Transformation.nYear) + ") ";
 
-                if (Convert.ToDouble(this.m_Transformation.nSozialleistungstraegerId) != -1)
+                if (this.m_Transformation.nSozialleistungstraegerId != -1)
                 {
                     sSQL = sSQL + "AND (d.sozialleistungstraeger_id = " 
                         + Convert.ToString(this.m_Transformation.nSozialleistungstraegerId) + ") ";
