@@ -197,7 +197,7 @@ namespace SOSTAT.Services.PlausexCentral
 				// After the last timeout, i is RetryLimit + 1, so this holds.
 				if (i >= m_sedexSettings.Common.RetryLimit)
 				{
-					ErrorMessage = ErrorMessage = Properties.Resources.IDS_SEDEX_RETRY_LIMIT_REACHED;
+					ErrorMessage = Properties.Resources.IDS_SEDEX_RETRY_LIMIT_REACHED;
 					e.Result = false;
 					return;
 				}

@@ -168,7 +168,7 @@ namespace SOSTAT.Services.PlausexCentral
 				// ends without returning.
 				if (i >= m_sedexSettings.Common.RetryLimit)
 				{
-					ErrorMessage = ErrorMessage = Properties.Resources.IDS_SEDEX_RETRY_LIMIT_REACHED;
+					ErrorMessage = Properties.Resources.IDS_SEDEX_RETRY_LIMIT_REACHED;
 					e.Result = false;
 					return;
 				}
