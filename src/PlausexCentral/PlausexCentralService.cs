@@ -384,31 +384,31 @@ namespace SOSTAT.Services.PlausexCentral
                 XObject source = o as XObject;
                 bool bFound = false;
                 XElement parent = source?.Parent;
-                var aa = parent?.AllAttributes();
-                XAttribute xa = null;
+                var attributes = parent?.AllAttributes();
+                XAttribute xdossiernummer = null;
                 XAttribute xvergleichszustand = null;
                 // The loop climbs from the failing node's parent towards the root until it reaches
                 // an element that carries a dossiernummer attribute. That element identifies the
                 // dossier the error belongs to.
-                while (!bFound && aa != null)
+                while (!bFound && attributes != null)
                 {
-                    xa = aa.Where(a => a.Name.LocalName.Contains("dossiernummer")).FirstOrDefault();
-                    if (xa != null)
+                    xdossiernummer = attributes.Where(a => a.Name.LocalName.Contains("dossiernummer")).FirstOrDefault();
+                    if (xdossiernummer != null)
                     {
                         bFound = true;
-                        xvergleichszustand = aa.Where(a => a.Name.LocalName.Contains("b_neubezuegerrecord")).FirstOrDefault();
+                        xvergleichszustand = attributes.Where(a => a.Name.LocalName.Contains("b_neubezuegerrecord")).FirstOrDefault();
                         continue;
                     }
                     else
                     {
                         parent = parent?.Parent;
-                        aa = parent?.AllAttributes();
+                        attributes = parent?.AllAttributes();
                     }
                     
                 }
                 // Each error line names the dossier number, the Anfangs-/Stichtag flag and the
                 // parent and grandparent element names, followed by the schema message.
-                errors.AppendLine("Dossiernummer: " + xa?.Value + " \tAnfangs-/Stichtagszustand: " + xvergleichszustand?.Value + " Ebene: " + source?.Parent?.Parent?.Name.LocalName + "->" + source?.Parent?.Name.LocalName + Environment.NewLine + e.Exception.Message + " " + Environment.NewLine);
+                errors.AppendLine("Dossiernummer: " + xdossiernummer?.Value + " \tAnfangs-/Stichtagszustand: " + xvergleichszustand?.Value + " Ebene: " + source?.Parent?.Parent?.Name.LocalName + "->" + source?.Parent?.Name.LocalName + Environment.NewLine + e.Exception.Message + " " + Environment.NewLine);
                 bResult = false;
                 LastErrorMessage = errors.ToString();
             }, true);
