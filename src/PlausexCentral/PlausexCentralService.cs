@@ -976,11 +976,11 @@ namespace SOSTAT.Services.PlausexCentral
                             Nullable<int> boardStatusVal = boardRepositiory.GetBoardStatus(responseEnvelope.referenceMessageId);
                             if (boardArt.HasValue)
                             {
-                                // Only boards of kind 2 whose status is known and other than 3 are
+                                // Only export boards whose status is known and not Erfolgreich are
                                 // imported.
-                                if (boardArt == 2 && boardStatusVal.HasValue)
+                                if (boardArt == (int)BoardRepository.BoardArt.Export && boardStatusVal.HasValue)
                                 {
-                                    if (boardStatusVal != 3)
+                                    if (boardStatusVal != (int)BoardRepository.BoardStatus.Erfolgreich)
                                         ImportResponseFile(sResponseFile, responseEnvelope.referenceMessageId, (BoardRepository.BoardArt)boardArt.Value, ref boardStatus);
                                 }
                             }
