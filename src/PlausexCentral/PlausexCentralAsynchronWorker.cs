@@ -70,7 +70,7 @@ namespace SOSTAT.Services.PlausexCentral
 			}
 
 			string sExportId = string.Empty;
-			string sMesssageId = string.Empty;
+			string sMessageId = string.Empty;
 			try
 			{
 				while (i <= m_sedexSettings.Common.RetryLimit)
@@ -103,17 +103,17 @@ namespace SOSTAT.Services.PlausexCentral
 
 					// The next id is derived from the previous one, so every retry sends under a
 					// different message id.
-					sMesssageId = Extensions.ComputeMessageIdForAsynchronTransfer(sMesssageId, m_sedexSettings.Common.MessageIdPrefix.ToString(), false);
-					MessageId = sMesssageId;
+					sMessageId = Extensions.ComputeMessageIdForAsynchronTransfer(sMessageId, m_sedexSettings.Common.MessageIdPrefix.ToString(), false);
+					MessageId = sMessageId;
 					// The export id stays the first message id, so the history entries of all
 					// retries share it.
 					if (string.IsNullOrEmpty(sExportId))
 					{
-						sExportId = sMesssageId;
+						sExportId = sMessageId;
 					}
 
 					// A preparation failure ends the job at once and is not retried.
-					if (!m_serviceStrategy.PrepareData(m_dossiers, sMesssageId, false, false))
+					if (!m_serviceStrategy.PrepareData(m_dossiers, sMessageId, false, false))
 					{
 						string sStrategyError = m_serviceStrategy.LastErrorMessage;
 						e.Result = false;
@@ -129,7 +129,7 @@ namespace SOSTAT.Services.PlausexCentral
 						{
 							statusCode = 0,
 						};
-						m_serviceStrategy.SaveTransportHistoryEntry(posting.statusCode, posting.statusInfo, sExportId, sMesssageId);
+						m_serviceStrategy.SaveTransportHistoryEntry(posting.statusCode, posting.statusInfo, sExportId, sMessageId);
 
 						// Save Board Data
 						BoardRepository boardRepository = new BoardRepository(m_dbObjectFactory);
@@ -143,8 +143,8 @@ namespace SOSTAT.Services.PlausexCentral
 
 						SOSTAT.Entities.Model.Board board = new SOSTAT.Entities.Model.Board()
 						{
-							ExportId = sMesssageId,
-							Dateiname = string.Format(Properties.Resources.IDS_SEDEX_TEST_DATA_FILE_FMT, sMesssageId),
+							ExportId = sMessageId,
+							Dateiname = string.Format(Properties.Resources.IDS_SEDEX_TEST_DATA_FILE_FMT, sMessageId),
 							Erhebungsperiode = dtErhbasis,
 							ExportDateTime = now,
 							PlausiVersion = DateTime.Now.Year.ToString(),
@@ -156,7 +156,7 @@ namespace SOSTAT.Services.PlausexCentral
 						ReportProgress(4, sStepReport(StepDescription[4], 4));
 
 						// Handle response
-						if (!m_serviceStrategy.ProcessResponse(sMesssageId, () =>
+						if (!m_serviceStrategy.ProcessResponse(sMessageId, () =>
 						{
 							ReportProgress(5, sStepReport(StepDescription[5], 5));
 

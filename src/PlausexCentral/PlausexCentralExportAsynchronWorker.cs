@@ -57,7 +57,7 @@ namespace SOSTAT.Services.PlausexCentral
 			int i = 0;
 
 			string sExportId = string.Empty;
-			string sMesssageId = string.Empty;
+			string sMessageId = string.Empty;
 			string sStepReport(string sDescription, int nStep)
 			{
 				return sDescription + string.Format($" ({nStep}/{m_nSteps}).");
@@ -93,14 +93,14 @@ namespace SOSTAT.Services.PlausexCentral
 					ReportProgress(2, sStepReport(StepDescription[2], 2));
 
 					// The test flag changes how the message id is derived.
-					sMesssageId = Extensions.ComputeMessageIdForAsynchronTransfer(sMesssageId, m_sedexSettings.Common.MessageIdPrefix.ToString(), m_bTest);
-					MessageId = sMesssageId;
+					sMessageId = Extensions.ComputeMessageIdForAsynchronTransfer(sMessageId, m_sedexSettings.Common.MessageIdPrefix.ToString(), m_bTest);
+					MessageId = sMessageId;
 					if (string.IsNullOrEmpty(sExportId))
 					{
-						sExportId = sMesssageId;
+						sExportId = sMessageId;
 					}
 
-					if (!m_serviceStrategy.PrepareData(m_dossiers, sMesssageId, true, true))
+					if (!m_serviceStrategy.PrepareData(m_dossiers, sMessageId, true, true))
 					{
 						string sStrategyError = m_serviceStrategy.LastErrorMessage;
 						e.Result = false;
@@ -116,7 +116,7 @@ namespace SOSTAT.Services.PlausexCentral
 						{
 							statusCode = 0
 						};
-						m_serviceStrategy.SaveTransportHistoryEntry(posting.statusCode, posting.statusInfo, sExportId, sMesssageId);
+						m_serviceStrategy.SaveTransportHistoryEntry(posting.statusCode, posting.statusInfo, sExportId, sMessageId);
 
 						// Save Board Data
 						BoardRepository boardRepository = new BoardRepository(m_dbObjectFactory);
@@ -127,8 +127,8 @@ namespace SOSTAT.Services.PlausexCentral
 
 						SOSTAT.Entities.Model.Board board = new SOSTAT.Entities.Model.Board()
 						{
-							ExportId = sMesssageId,
-							Dateiname = String.Format(Properties.Resources.IDS_SEDEX_TEST_DATA_FILE_FMT, sMesssageId),
+							ExportId = sMessageId,
+							Dateiname = String.Format(Properties.Resources.IDS_SEDEX_TEST_DATA_FILE_FMT, sMessageId),
 							Erhebungsperiode = dtErhbasis,
 							ExportDateTime = now,
 							PlausiVersion = DateTime.Now.Year.ToString(),
@@ -144,7 +144,7 @@ namespace SOSTAT.Services.PlausexCentral
 						// uses a new message id.
 						e.Result = true;
 
-						m_serviceStrategy.WaitingForResponse(sMesssageId, 10000, false);
+						m_serviceStrategy.WaitingForResponse(sMessageId, 10000, false);
 
 						return;
 					}

@@ -971,9 +971,9 @@ namespace SOSTAT.Services.PlausexCentral
 
                         if (allFiles.Any(x => Path.GetFileName(x) == Path.GetFileName(sResponseFile)))
                         {
-                            IBoardRepository boardRepositiory  = new BoardRepository(m_dbObjectFactory);
-                            Nullable<int> boardArt = boardRepositiory.GetBoardArt(responseEnvelope.referenceMessageId);
-                            Nullable<int> boardStatusVal = boardRepositiory.GetBoardStatus(responseEnvelope.referenceMessageId);
+                            IBoardRepository boardRepository  = new BoardRepository(m_dbObjectFactory);
+                            Nullable<int> boardArt = boardRepository.GetBoardArt(responseEnvelope.referenceMessageId);
+                            Nullable<int> boardStatusVal = boardRepository.GetBoardStatus(responseEnvelope.referenceMessageId);
                             if (boardArt.HasValue)
                             {
                                 // Only export boards whose status is known and not Erfolgreich are
