@@ -3028,30 +3028,8 @@ namespace SOSTAT.Services.Impex
 
             try
             {
-                DataSet rsTable = null;
-                rsTable = new DataSet();
-
-                sSQL = "SELECT * FROM [login] WHERE YEAR(login_dat) < " + (DateTime.Now.Year - 2).ToString() + " ";
-                this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
-
-                SqlCommand cmdSelect = new SqlCommand();
-                cmdSelect.Connection = new SqlConnection(this.DbObjectFactory.ConnectionString);
-                cmdSelect.CommandText = sSQL;
-                SqlDataAdapter adoSelect = new SqlDataAdapter(cmdSelect.CommandText, cmdSelect.Connection);
-
-                rsTable = new DataSet("dsl");
-                adoSelect.Fill(rsTable);
-
-                if (rsTable.Tables[0].Rows.Count != 0 && rsTable.Tables[0].Rows.Count > 0)
-                {
-                    int i = 0;
-                    while (i < rsTable.Tables[0].Rows.Count)
-                    {
-                        rsTable.Tables[0].Rows[i].Delete();
-                        i++;
-                        Application.DoEvents();
-                    }
-                }
+                sSQL = "DELETE FROM [login] WHERE YEAR(login_dat) < " + (DateTime.Now.Year - 2).ToString() + " ";
+                this.ExecuteDeleteCommand(sSQL);
                 bMyReturn = true;
             }
             catch (Exception oException)
@@ -3128,30 +3106,8 @@ namespace SOSTAT.Services.Impex
 
             try
             {
-                DataSet rsTable = null;
-                rsTable = new DataSet();
-
-                sSQL = "SELECT * FROM autoupdate_log WHERE YEAR(timestamp) < " + (DateTime.Now.Year - 2).ToString() + " ";
-                this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
-
-                SqlCommand cmdSelect = new SqlCommand();
-                cmdSelect.Connection = new SqlConnection(this.DbObjectFactory.ConnectionString);
-                cmdSelect.CommandText = sSQL;
-                SqlDataAdapter adoSelect = new SqlDataAdapter(cmdSelect.CommandText, cmdSelect.Connection);
-
-                rsTable = new DataSet("dsl");
-                adoSelect.Fill(rsTable);
-
-                if (rsTable.Tables[0].Rows.Count != 0 && rsTable.Tables[0].Rows.Count > 0)
-                {
-                    int i = 0;
-                    while (i < rsTable.Tables[0].Rows.Count)
-                    {
-                        rsTable.Tables[0].Rows[i].Delete();
-                        i++;
-                        Application.DoEvents();
-                    }
-                }
+                sSQL = "DELETE FROM autoupdate_log WHERE YEAR(timestamp) < " + (DateTime.Now.Year - 2).ToString() + " ";
+                this.ExecuteDeleteCommand(sSQL);
                 bMyReturn = true;
             }
             catch (Exception oException)
@@ -3217,30 +3173,8 @@ namespace SOSTAT.Services.Impex
 
             try
             {
-                DataSet rsTable = null;
-                rsTable = new DataSet();
-
-                sSQL = "SELECT * FROM [plausex_aufruf] WHERE YEAR(ISNULL(mut_dat,ins_dat)) < " + (DateTime.Now.Year - 2).ToString() + " ";
-                this.ExecuteDeleteCommand(sSQL.Replace("SELECT *", "DELETE"));
-
-                SqlCommand cmdSelect = new SqlCommand();
-                cmdSelect.Connection = new SqlConnection(this.DbObjectFactory.ConnectionString);
-                cmdSelect.CommandText = sSQL;
-                SqlDataAdapter adoSelect = new SqlDataAdapter(cmdSelect.CommandText, cmdSelect.Connection);
-
-                rsTable = new DataSet("dsl");
-                adoSelect.Fill(rsTable);
-
-                if (rsTable.Tables[0].Rows.Count != 0 && rsTable.Tables[0].Rows.Count > 0)
-                {
-                    int i = 0;
-                    while (i < rsTable.Tables[0].Rows.Count)
-                    {
-                        rsTable.Tables[0].Rows[i].Delete();
-                        i++;
-                        Application.DoEvents();
-                    }
-                }
+                sSQL = "DELETE FROM [plausex_aufruf] WHERE YEAR(ISNULL(mut_dat,ins_dat)) < " + (DateTime.Now.Year - 2).ToString() + " ";
+                this.ExecuteDeleteCommand(sSQL);
                 bMyReturn = true;
             }
             catch (Exception oException)
