@@ -21,11 +21,6 @@ namespace SOSTAT.Services.Repository
         }
 
         /// <summary>
-        /// Not filled by the lookup below, which loads the list per call for the requested language.
-        /// </summary>
-        static Dictionary<int, string> s_geschlechtList;
-
-        /// <summary>
         /// Returns an empty string for a null id or an id not in the list. The list is loaded on
         /// each call for the given language.
         /// </summary>
@@ -52,11 +47,6 @@ namespace SOSTAT.Services.Repository
         {
             return GetIdBezList("v_verwandtschaftsgrad", dbValueSpracheId, dbObjectFactory);
         }
-
-        /// <summary>
-        /// Not filled by the lookup below, which loads the list per call for the requested language.
-        /// </summary>
-        static Dictionary<int, string> s_verwandtschaftsgradList;
 
         /// <summary>
         /// Returns an empty string for a null id or an id not in the list.
