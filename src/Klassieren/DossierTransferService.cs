@@ -63,6 +63,7 @@ namespace SOSTAT.Services.Klassieren
 			catch (System.Exception ex)
 			{
 				Concevis.Diagnostics.CTrace.TraceException(ex.StackTrace, ex.Message, "");
+				bRetVal = false;
 			}
 
 			return bRetVal;

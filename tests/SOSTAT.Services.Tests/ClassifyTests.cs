@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Data.SqlClient;
 using Concevis.Data.Common;
 using SOSTAT.Entities.SektionMutation;
@@ -153,6 +154,19 @@ namespace SOSTAT.Services.Tests
 			ShDossierEx t = Loaded(d.ShDossierId, 0);
 			Assert.Equal(40, t.ShLeistungsartId);
 			Assert.Equal(1200, t.BetragTotAuszahlungen);
+		}
+
+		[Fact]
+		public void TransferReportsAFailedSave()
+		{
+			ShDossierEx d = Saved();
+			using (DbConnection c = f.CreateConnection())
+			{
+				c.Open();
+				DbTransaction tx = c.BeginTransaction();
+				tx.Rollback();
+				Assert.False(new DossierTransferService(f, tx).Transfer(d, 2016, false, tx));
+			}
 		}
 
 		void Transfer(ShDossierEx d, bool bDeleteAuszahlungen)
