@@ -36,9 +36,9 @@ namespace SOSTAT.Services.Extensions
         /// <returns></returns>
         public static int GetPersonNumberFromVarNo(this string sVarnos)
         {
-            // Only the first comma-separated entry is read, and it must have exactly three
+            // Only the first comma-separated entry is read, and it must have at least three
             // dot-separated parts. Example: "V.33.46075793" gives 33. Anything else gives 0.
-            if (sVarnos.Split(',')[0].Split('.').Length == 3)
+            if (sVarnos.Split(',')[0].Split('.').Length >= 3)
             {
                 if (int.TryParse(sVarnos.Split(',')[0].Split('.')[1], out int personNr))
                     return personNr;

@@ -23,6 +23,7 @@ namespace SOSTAT.Services.Tests
 
 		[Theory]
 		[InlineData("V.33.46075793,V.1.2", 33)]
+		[InlineData("V.33.46075793.2015027", 33)]
 		[InlineData("V.33", 0)]
 		[InlineData("V.x.1", 0)]
 		public void GetPersonNumberFromVarNoReadsTheFirstEntry(string input, int expected)
