@@ -158,7 +158,7 @@ namespace SOSTAT.Services.Impex
 
             // Version is compared with "13" followed by the year as four characters, e.g.
             // '132020'; language 2 gives French column headings and any other value German ones.
-            sSql = "SELECT [Dossier-ID] AS [" + dossierId + "], Version, Dossiernummer AS [" + dossierNr + "], ShFremdId AS [" + shFremdId + "], Leistungsart AS [" + leistungsart + "], Fehlermeldung AS [" + plausiMsgId + "], Fehlermeldung AS [" + fehlerMessage + "], Plausityp AS [" + plausiTyp + "] FROM ExportPlausi WHERE Version = '13' + convert(char(4), " + nJahr + ")AND SpracheId = " + nLanguage;
+            sSql = "SELECT [Dossier-ID] AS [" + dossierId + "], Version, Dossiernummer AS [" + dossierNr + "], ShFremdId AS [" + shFremdId + "], Leistungsart AS [" + leistungsart + "], Identifikation AS [" + plausiMsgId + "], Fehlermeldung AS [" + fehlerMessage + "], Plausityp AS [" + plausiTyp + "] FROM ExportPlausi WHERE Version = '13' + convert(char(4), " + nJahr + ")AND SpracheId = " + nLanguage;
             return sSql;
         }
 
